@@ -1,0 +1,20 @@
+namespace SqlMiM.Common.UserControls.PerfGraph
+{
+    public enum HistoryDataType
+    {
+        Shape,
+        Path
+    }
+
+    public enum HistoryGraphType
+    {
+        Relative,
+        FixedMax,
+        GraphMax
+    }
+
+    /// <summary>
+    /// Turns a graph value into its label text.
+    /// </summary>
+    public delegate string ValueToLabelHandler(double value);
+}

@@ -1,0 +1,190 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Collections.ObjectModel;
+using System.Windows.Data;
+using System.Windows.Input;
+
+using MvvmFoundation.Wpf;
+
+using SqlMiM.SqlIndexes.Core;
+using SqlMiM.SqlIndexes.Model;
+using SqlMiM.SqlIndexes.ViewModel;
+using SqlMiM.Common.Core;
+using SqlMiM.Common.Framework.Configuration;
+using SqlMiM.Common.Model;
+
+namespace SqlMiM.SqlIndexes.FragmentedIndexes {
+    /// <summary>
+    /// Fragmented-indexes page. The database list loads in the background. A search then queries
+    /// each ticked database and appends its results as progress reports arrive.
+    /// </summary>
+    public class ViewModel : ObservableObject {
+        private BackgroundWorker bgw, bgwGetFragmentedIndexse;
+        private ObservableCollection<DatabaseView> databases;
+        private CollectionViewSource fragmentedIndexes;
+        private ConfigurationObject configurationObject;
+        private RelayCommand<SelectType> selectElements;
+        private RelayCommand getFragmentedIndexesCommand;
+
+        public CollectionViewSource FragmentedIndexesView {
+            get {
+                return fragmentedIndexes;
+            }
+            set {
+                fragmentedIndexes = value;
+                RaisePropertyChanged("FragmentedIndexesView");
+            }
+        }
+
+        public ObservableCollection<DatabaseView> Databases {
+            get { return databases; }
+            set {
+                databases = value;
+                RaisePropertyChanged("Databases");
+            }
+        }
+
+        public ICommand SelectElements {
+            get {
+                if (selectElements == null)
+                    selectElements = new RelayCommand<SelectType>(param => SelectUnselectReverse(param));
+
+                return selectElements;
+            }
+        }
+
+        public ICommand SelectFragmentedIndexesCommand {
+            get {
+                if (getFragmentedIndexesCommand == null) {
+                    getFragmentedIndexesCommand = new RelayCommand(() => GetFragmentedIndexes());
+                }
+
+                return getFragmentedIndexesCommand;
+            }
+        }
+
+
+        private void GetFragmentedIndexes() {
+            // clear all first
+            ObservableCollection<FragmentedIndexView> FragmentedIndexes = FragmentedIndexesView.Source as ObservableCollection<FragmentedIndexView>;
+            // Results from an earlier search are cleared before the new worker starts.
+            FragmentedIndexes.Clear();
+
+            // starting the search
+            bgwGetFragmentedIndexse = new BackgroundWorker();
+            // Needed because ReportProgress throws InvalidOperationException when this is false.
+            bgwGetFragmentedIndexse.WorkerReportsProgress = true;
+
+            bgwGetFragmentedIndexse.DoWork += (sender, args) => {
+                if (Databases != null)
+                    internalGetFragmentedIndexes();
+            };
+
+            // BackgroundWorker raises this on the thread that called RunWorkerAsync, here the UI
+            // thread. That is why adding to the bound collection is allowed here but not in
+            // DoWork.
+            bgwGetFragmentedIndexse.ProgressChanged += (sender, args) => {
+                // One list arrives per ticked database. A null or non-list state is ignored.
+                List<FragmentedIndex> al = args.UserState as List<FragmentedIndex>;
+                if (al == null)
+                    return;
+                ObservableCollection<FragmentedIndexView> FragmentedIndexes =
+                    FragmentedIndexesView.Source as ObservableCollection<FragmentedIndexView>;
+
+                foreach (FragmentedIndex fragmentedIndex in al) {
+                    FragmentedIndexes.Add(new FragmentedIndexView(fragmentedIndex));
+                }
+            };
+
+            bgwGetFragmentedIndexse.RunWorkerCompleted += (sender, args) => {
+            };
+
+            bgwGetFragmentedIndexse.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// Runs on the worker thread. It reports one batch per ticked database, so rows appear
+        /// database by database. The percentage is always 0. With no databases listed or none
+        /// ticked, nothing is reported.
+        /// </summary>
+        private void internalGetFragmentedIndexes() {
+            if (Databases == null || Databases.Count == 0)
+                return;
+
+            List<FragmentedIndex> al;
+            foreach (DatabaseView dbView in Databases) {
+                if (dbView.IsChecked) {
+                    al = IndexesService.Current.GetFragmentedIndexes(dbView.Database);
+                    // Reports through the worker created by the most recent GetFragmentedIndexes
+                    // call.
+                    bgwGetFragmentedIndexse.ReportProgress(0, al);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Applies to every listed database and does nothing on an empty list. Any other SelectType
+        /// value leaves the ticks unchanged.
+        /// </summary>
+        private void SelectUnselectReverse(SelectType type) {
+            if (Databases == null || Databases.Count == 0)
+                return;
+
+            if (type == SelectType.SelectAll) {
+                foreach (DatabaseView db in Databases) {
+                    db.IsChecked = true;
+                }
+            } else if (type == SelectType.UnselectAll) {
+                foreach (DatabaseView db in Databases) {
+                    db.IsChecked = false;
+                }
+            } else if (type == SelectType.ReverseSelection) {
+                foreach (DatabaseView db in Databases) {
+                    db.IsChecked = !db.IsChecked;
+                }
+            }
+        }
+
+        public ViewModel() {
+            FragmentedIndexesView = new CollectionViewSource();
+            FragmentedIndexesView.Source = new ObservableCollection<FragmentedIndexView>();
+            // Groups rows by database. The path must match
+            // FragmentedIndexView.FragmentedIndex.DatabaseName.
+            FragmentedIndexesView.GroupDescriptions.Add(new PropertyGroupDescription("FragmentedIndex.DatabaseName"));
+            Databases = new ObservableCollection<DatabaseView>();
+            // Options come from the "IndexOptionsPage" configuration section.
+            configurationObject = Common.Context.Current.Configuration["IndexOptionsPage"];
+
+            // Loading here fills the database list as soon as the page is created.
+            Load();
+        }
+
+        /// <summary>
+        /// Rebuilds both lists. New DatabaseView objects are created, so all ticks are reset.
+        /// </summary>
+        internal void Load() {
+            Databases.Clear();
+            (FragmentedIndexesView.Source as ObservableCollection<FragmentedIndexView>).Clear();
+
+            bgw = new BackgroundWorker();
+            bgw.DoWork += (sender, args) => {
+                // "GetSystemTables" defaults to false when absent and is passed unchanged to
+                // GetDatabases. The cast throws if the stored value is not a bool.
+                bool hideSystemDatabase = (bool)configurationObject.GetProperty("GetSystemTables", false); ;
+                args.Result = DatabasesService.Current.GetDatabases(hideSystemDatabase);
+            };
+
+            // Runs on the UI thread, so filling the bound Databases list is allowed. A null result
+            // leaves the list empty.
+            bgw.RunWorkerCompleted += (sender, args) => {
+                List<Database> databases = args.Result as List<Database>;
+                if (databases == null)
+                    return;
+                foreach (Database db in databases) {
+                    Databases.Add(new DatabaseView(db));
+                }
+            };
+            bgw.RunWorkerAsync();
+        }
+    }
+}
