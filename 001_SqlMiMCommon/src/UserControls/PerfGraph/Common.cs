@@ -3,7 +3,9 @@ namespace SqlMiM.Common.UserControls.PerfGraph
     public enum HistoryDataType
     {
         Shape,
-        Path
+        Path,
+        AveragePerSecond,
+        Difference
     }
 
     public enum HistoryGraphType
