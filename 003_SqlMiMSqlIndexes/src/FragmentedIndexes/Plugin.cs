@@ -4,7 +4,6 @@ using SqlMiM.Common;
 using System.Windows.Markup;
 using System.Windows;
 using System.Windows.Input;
-using SqlMiM.Common.FormControls.MetroTabControl;
 using System.Windows.Media;
 
 

@@ -1,5 +1,4 @@
 using SqlMiM.Common.Interfaces;
-using SqlMiM.Common.FormControls.MetroTabControl;
 using SqlMiM.Common.Framework.Configuration;
 using System.Windows;
 using System.Windows.Controls;
