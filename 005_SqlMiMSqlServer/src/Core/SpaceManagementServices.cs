@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using SqlMiM.Common;
 using System.Data.SqlClient;
-using SqlMiM.Common.Traces;
 using SqlMiM.Common.Trace;
 using System.Data;
 using SqlMiM.Common.Model;

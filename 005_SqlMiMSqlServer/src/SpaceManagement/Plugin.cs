@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using SqlMiM.SqlServer.SpaceManagement;
-using SqlMiM.SqlServer.Traces;
 
 namespace SqlMiM.SqlServer.SpaceManagement
 {
