@@ -41,12 +41,18 @@ namespace SqlMiM.SqlMirroring.Options
         }
 
         /// <summary>
-        /// Both Commit and Cancel only drop the control and the view model. The next Content call
-        /// builds fresh ones, so selections never survive either call.
+        /// Stores the machine names that differ from the stored ones, then drops the control and
+        /// the view model like Cancel. The next Content call builds fresh ones.
         /// </summary>
         public void Commit()
         {
             if (optionControl == null) return;
+            string principalMachineName = optionViewModel.PrincipalMachineName;
+            if (principalMachineName != (string)configurationObject.GetProperty(PRINCIPAL_MACHINENAME_PROPERTY, PRINCIPAL_MACHINENAME_DEFAULT_VALUE))
+                configurationObject.SetProperty(PRINCIPAL_MACHINENAME_PROPERTY, principalMachineName);
+            string mirrorMachineName = optionViewModel.MirrorMachineName;
+            if (mirrorMachineName != (string)configurationObject.GetProperty(MIRROR_MACHINENAME_PROPERTY, MIRROR_MACHINENAME_DEFAULT_VALUE))
+                configurationObject.SetProperty(MIRROR_MACHINENAME_PROPERTY, mirrorMachineName);
             optionViewModel = null;
             optionControl = null;
         }
@@ -67,6 +73,8 @@ namespace SqlMiM.SqlMirroring.Options
                 if (optionControl != null) return optionControl;
                 optionControl = new MirroringOptions();
                 optionViewModel = new ViewModel();
+                optionViewModel.PrincipalMachineName = (string)configurationObject.GetProperty(PRINCIPAL_MACHINENAME_PROPERTY, PRINCIPAL_MACHINENAME_DEFAULT_VALUE);
+                optionViewModel.MirrorMachineName = (string)configurationObject.GetProperty(MIRROR_MACHINENAME_PROPERTY, MIRROR_MACHINENAME_DEFAULT_VALUE);
                 optionControl.DataContext = optionViewModel;
                 return optionControl;
             }

@@ -220,7 +220,7 @@ namespace SqlMiM.SqlMirroring.Options
                 IEnumerable<PerformanceCounterCategory> selection = from p in categoriesList where p.CategoryName.Contains("Database") select p;
                 // The sort happens after the filter, so only the matching names are ordered.
                 selection = selection.OrderBy(p => p.CategoryName);
-                PrincipalCategories = new ObservableCollection<PerformanceCounterCategory>(selection);
+                PrincipalCategories = selection.Any() ? new ObservableCollection<PerformanceCounterCategory>(selection) : null;
             }
         }
 
