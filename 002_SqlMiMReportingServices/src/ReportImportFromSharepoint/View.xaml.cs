@@ -3,6 +3,7 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 using MvvmFoundation.Wpf;
 using System.Xml.Serialization;
+using ViewModel = SqlMiM.ReportingServices.ReportImportPlugin.ViewModel;
 
 namespace SqlMiM.ReportingServices.ReportImportFromSharepoint
 {
