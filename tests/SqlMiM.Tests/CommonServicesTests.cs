@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using SqlMiM.Common.Core;
 using SqlMiM.Common.Model;
-using SqlMiM.Common.Trace;
 using Xunit;
 
 namespace SqlMiM.Tests

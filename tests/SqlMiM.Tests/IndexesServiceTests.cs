@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SqlMiM.Common.Core;
 using SqlMiM.Common.Model;
-using SqlMiM.Common.Trace;
 using SqlMiM.SqlIndexes.Core;
 using SqlMiM.SqlIndexes.Model;
 using SqlMiM.SqlIndexes.Options;
@@ -89,17 +88,8 @@ namespace SqlMiM.Tests
         [Fact]
         public void A_failing_query_is_notified_and_gives_null()
         {
-            List<Exception> notified = new List<Exception>();
-            Action<Exception> listener = notified.Add;
-            Notifier.Current.Notified += listener;
-            try
-            {
-                Assert.Null(IndexesService.Current.GetUnusedIndexes(new Database() { Id = 9, Name = "Gone" }));
-            }
-            finally
-            {
-                Notifier.Current.Notified -= listener;
-            }
+            List<Exception> notified = SqlServerStandInFixture.Notifications(
+                () => Assert.Null(IndexesService.Current.GetUnusedIndexes(new Database() { Id = 9, Name = "Gone" })));
             Assert.Contains("Gone", Assert.Single(notified).Message);
         }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SqlMiM.Common.Core;
 using SqlMiM.Common.Model;
-using SqlMiM.Common.Trace;
 using SqlMiM.SqlServer.Core;
 using SqlMiM.SqlServer.Model;
 using Xunit;
@@ -89,17 +88,8 @@ namespace SqlMiM.Tests
         {
             using (new SqlServerStandInFixture())
             {
-                List<Exception> notified = new List<Exception>();
-                Action<Exception> listener = notified.Add;
-                Notifier.Current.Notified += listener;
-                try
-                {
-                    Assert.Null(SpaceManagementServices.Current.GetFileGroupsStatistics(new Database() { Id = 9, Name = "Gone" }));
-                }
-                finally
-                {
-                    Notifier.Current.Notified -= listener;
-                }
+                List<Exception> notified = SqlServerStandInFixture.Notifications(
+                    () => Assert.Null(SpaceManagementServices.Current.GetFileGroupsStatistics(new Database() { Id = 9, Name = "Gone" })));
                 Assert.Single(notified);
             }
         }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using SqlMiM.Common;
 using SqlMiM.Common.Framework.Configuration;
+using SqlMiM.Common.Trace;
 using SqlServerStandIn;
 using Xunit;
 
@@ -45,6 +47,23 @@ namespace SqlMiM.Tests
             builder.UserID = "sa";
             builder.Password = "secret";
             return builder.ToString();
+        }
+
+        /// <summary>The errors that the Notifier reports while the action runs.</summary>
+        public static List<Exception> Notifications(Action action)
+        {
+            List<Exception> notified = new List<Exception>();
+            Action<Exception> listener = notified.Add;
+            Notifier.Current.Notified += listener;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Notifier.Current.Notified -= listener;
+            }
+            return notified;
         }
 
         public void Dispose()
