@@ -14,11 +14,7 @@ namespace SqlMiM.Common.Model
 
         public String ObjectName { get; set; }
 
-        public int ObjectId { get; set; }
-
         public String Name { get; set; }
-
-        public int IndexId { get; set; }
 
         public String TypeDescription { get; set; }
 
@@ -26,29 +22,21 @@ namespace SqlMiM.Common.Model
 
         public Boolean IsPrimaryKey { get; set; }
 
-        public Byte FillFactor { get; set; }
-
-        public Boolean IsDisabled { get; set; }
-
         public Boolean PadIndex { get; set; }
 
         public Boolean IsFullTextKey { get; set; }
 
         /// <summary>
         /// Reads the current row's object_name, sys.indexes columns, pad_index and
-        /// is_full_text_key. NULL text gives null and NULL flags or numbers give false or 0.
+        /// is_full_text_key. NULL text gives null and NULL flags give false.
         /// </summary>
         public static void FillFromReader(SqlDataReader reader, Index index)
         {
             index.ObjectName = reader["object_name"] as String;
-            index.ObjectId = reader["object_id"] != DBNull.Value ? (int)reader["object_id"] : 0;
             index.Name = reader["name"] as String;
-            index.IndexId = reader["index_id"] != DBNull.Value ? (int)reader["index_id"] : 0;
             index.TypeDescription = reader["type_desc"] as String;
             index.IsUnique = reader["is_unique"] != DBNull.Value ? (bool)reader["is_unique"] : false;
             index.IsPrimaryKey = reader["is_primary_key"] != DBNull.Value ? (bool)reader["is_primary_key"] : false;
-            index.FillFactor = reader["fill_factor"] != DBNull.Value ? (byte)reader["fill_factor"] : (byte)0;
-            index.IsDisabled = reader["is_disabled"] != DBNull.Value ? (bool)reader["is_disabled"] : false;
             index.PadIndex = reader["pad_index"] != DBNull.Value ? (bool)reader["pad_index"] : false;
             index.IsFullTextKey = reader["is_full_text_key"] != DBNull.Value ? (bool)reader["is_full_text_key"] : false;
         }

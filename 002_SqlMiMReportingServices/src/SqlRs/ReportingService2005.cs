@@ -130,16 +130,15 @@ namespace SqlMiM.ReportingServices.SqlRs
         public bool Enabled { get; set; }
     }
 
+    /// <summary>An item property; this program sets none.</summary>
     [XmlType(Namespace = ReportingService2005.Ns)]
     public class Property
     {
-        public string Name { get; set; }
-        public string Value { get; set; }
     }
 
+    /// <summary>A role assignment; this program only names the type.</summary>
     [XmlType(Namespace = ReportingService2005.Ns)]
     public class Policy
     {
-        public string GroupUserName { get; set; }
     }
 }
