@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading;
 using ReportServerStandIn;
 using SqlMiM.ReportingServices.Core;
+using SqlMiM.ReportingServices.ReportExportPlugin;
+using SqlMiM.ReportingServices.SqlRs;
 using Xunit;
 using ExportViewModel = SqlMiM.ReportingServices.ReportExportPlugin.ViewModel;
 using ImportViewModel = SqlMiM.ReportingServices.ReportImportPlugin.ViewModel;
@@ -60,13 +62,15 @@ namespace SqlMiM.Tests
             }
         }
 
-        ExportViewModel ExportTickedSales()
+        ExportViewModel ExportTickedSales(CatalogItemViewModel tickedBefore = null)
         {
             ExportViewModel export = new ExportViewModel() { WebServiceUrl = server.Url, OutputDirectory = output };
             export.RefrehCatalogCommand.Execute(null);
             WaitUntil(() => !export.IsLoadingCatalog);
             Assert.Equal(new[] { "Sales", "Unticked" }, export.Catalog.Select(c => c.Name));
             export.Catalog[0].IsChecked = true;
+            if (tickedBefore != null)
+                export.Catalog.Insert(0, tickedBefore);
             export.WriteCatalogCommand.Execute(null);
             WaitUntil(() => !export.IsGenerating);
             return export;
@@ -96,6 +100,19 @@ namespace SqlMiM.Tests
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 }, File.ReadAllBytes(Path.Combine(output, "Sales", "logo.png")));
             Assert.Contains("Initial Catalog=Sales", File.ReadAllText(Path.Combine(output, "Sales", "SalesDb.rds")));
             Assert.False(File.Exists(Path.Combine(output, "Unticked.rdl")));
+        }
+
+        [Fact]
+        public void A_ticked_linked_report_gives_a_no_data_found_row_and_the_folder_after_it_is_still_exported()
+        {
+            CatalogItem link = new CatalogItem() { Name = "Monthly link", Path = "/Monthly link", Type = ItemTypeEnum.LinkedReport };
+            ExportViewModel export = ExportTickedSales(new CatalogItemViewModel(link) { IsChecked = true });
+
+            Assert.Equal(6, export.ResultWarnings.Count);
+            Assert.Equal(ResultWarningType.NoDataFound, export.ResultWarnings[0].Type);
+            Assert.StartsWith("/Monthly link", export.ResultWarnings[0].Message);
+            Assert.All(export.ResultWarnings.Skip(1), r => Assert.Equal(ResultWarningType.Completed, r.Type));
+            Assert.Equal("<Report>monthly</Report>", File.ReadAllText(Path.Combine(output, "Sales", "Monthly.rdl")));
         }
 
         [Fact]

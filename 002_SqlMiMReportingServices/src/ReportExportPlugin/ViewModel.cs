@@ -368,13 +368,13 @@ namespace SqlMiM.ReportingServices.ReportExportPlugin
                         {
                             case ItemTypeEnum.Folder: result = RS.Current.ExportDirectory(rs, catalogItem.Item, OutputDirectory); break;
                             case ItemTypeEnum.DataSource: result = RS.Current.ExportDataSource(rs, catalogItem.Item, OutputDirectory); break;
-                            // Linked reports and unknown items export nothing and leave result
-                            // null, yet still add a row to the list.
-                            case ItemTypeEnum.LinkedReport: break;
+                            // Linked reports and unknown items export nothing, yet still add a
+                            // NoDataFound row to the list.
+                            case ItemTypeEnum.LinkedReport:
+                            case ItemTypeEnum.Unknown: result = new ResultWarning() { Type = ResultWarningType.NoDataFound, Message = catalogItem.Item.Path + " not exported" }; break;
                             case ItemTypeEnum.Model: result = RS.Current.ExportModel(rs, catalogItem.Item, OutputDirectory); break;
                             case ItemTypeEnum.Report: result = RS.Current.ExportReport(rs, catalogItem.Item, OutputDirectory); break;
                             case ItemTypeEnum.Resource: result = RS.Current.ExportRessource(rs, catalogItem.Item, OutputDirectory); break;
-                            case ItemTypeEnum.Unknown: break;
                         }
 
                         ResultWarningViewModel viewm = new ResultWarningViewModel(result, catalogItem.Type);
