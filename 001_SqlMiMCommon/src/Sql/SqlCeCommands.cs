@@ -32,7 +32,7 @@ namespace SqlMiM.Common.Sql
         public static SqlCeCommand CreateCommand(SqlCePoolConnection sqlCePoolConnection, string commandScript, bool isRessource, params object[] args)
         {
             // Commands are cached by script text or command name and reused, so each call only
-            // swaps the connection and the parameter values on the shared instance.
+            // swaps the connection, its transaction and the parameter values on the shared instance.
             SqlCeCommand command = null;
 
             //Look if the command is cached
@@ -75,12 +75,6 @@ namespace SqlMiM.Common.Sql
                     command.CommandText = commandScript;
                 }
 
-                //Pass the transaction if any
-                if (sqlCePoolConnection.SqlCeTransaction != null)
-                {
-                    command.Transaction = sqlCePoolConnection.SqlCeTransaction;
-                }
-                
                 // Parameters are declared once, on first creation, and the argument count is
                 // checked only for that call. Later calls with fewer values than declared
                 // parameters fail in the loop below.
@@ -94,6 +88,8 @@ namespace SqlMiM.Common.Sql
             // The connection is reassigned on every call because the cached command may have been
             // built against another pooled connection.
             command.Connection = sqlCePoolConnection.SqlCeConnection;
+            //Pass the connection's current transaction, or none
+            command.Transaction = sqlCePoolConnection.SqlCeTransaction;
             //Set the value of parameters
             for (int i = 0; i < command.Parameters.Count; i++)
             {

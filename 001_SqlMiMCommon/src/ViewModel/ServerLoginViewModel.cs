@@ -112,9 +112,9 @@ namespace SqlMiM.Common.ViewModel
 
     private void LoadServers()
     {
-      // Skips reloading only after a non-empty result; an empty search can be retried. Must not
-      // run while IsLoadingServers is true, since RunWorkerAsync throws when the worker is busy.
-      if (IsLoadedServers && !NoServersFound)
+      // Skips reloading only after a non-empty result; an empty search can be retried. Skips it
+      // too while a load runs, since RunWorkerAsync throws when the worker is busy.
+      if (IsLoadingServers || (IsLoadedServers && !NoServersFound))
       {
         return;
       }

@@ -141,11 +141,8 @@ namespace SqlMiM.Common.UserControls.PerfGraph
 
         public void ClearData()
         {
-            if (HasData)
-            {
-                _values.Clear();
-                this.NonZeroValueCount = 0;
-            }
+            _values.Clear();
+            this.NonZeroValueCount = 0;
 
             _valuesToAdd.Clear();
             _numNonZeroToAdd = 0;

@@ -347,8 +347,8 @@ namespace SqlMiM.Common.UserControls.PerfGraph
         /// </summary>
         public ValueToLabelHandler VerticalAxisConverter
         {
-            get;
-            set;
+            get { return (ValueToLabelHandler)GetValue(VerticalAxisConverterProperty); }
+            set { SetValue(VerticalAxisConverterProperty, value); }
         }
 
 
