@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -62,9 +63,9 @@ namespace SqlMiM.Tests
             }
         }
 
-        ExportViewModel ExportTickedSales(CatalogItemViewModel tickedBefore = null)
+        ExportViewModel ExportTickedSales(CatalogItemViewModel tickedBefore = null, string outputDirectory = null)
         {
-            ExportViewModel export = new ExportViewModel() { WebServiceUrl = server.Url, OutputDirectory = output };
+            ExportViewModel export = new ExportViewModel() { WebServiceUrl = server.Url, OutputDirectory = outputDirectory ?? output };
             export.RefrehCatalogCommand.Execute(null);
             WaitUntil(() => !export.IsLoadingCatalog);
             Assert.Equal(new[] { "Sales", "Unticked" }, export.Catalog.Select(c => c.Name));
@@ -113,6 +114,19 @@ namespace SqlMiM.Tests
             Assert.StartsWith("/Monthly link", export.ResultWarnings[0].Message);
             Assert.All(export.ResultWarnings.Skip(1), r => Assert.Equal(ResultWarningType.Completed, r.Type));
             Assert.Equal("<Report>monthly</Report>", File.ReadAllText(Path.Combine(output, "Sales", "Monthly.rdl")));
+        }
+
+        [Fact]
+        public void An_output_directory_that_cannot_be_cleared_is_notified()
+        {
+            string file = Path.Combine(output, "not a folder");
+            File.WriteAllText(file, "");
+            ExportViewModel export = null;
+
+            List<Exception> notified = SqlServerStandInFixture.Notifications(() => export = ExportTickedSales(outputDirectory: file));
+
+            Assert.IsAssignableFrom<IOException>(Assert.Single(notified));
+            Assert.Empty(export.ResultWarnings);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Windows;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Controls;
+using SqlMiM.Common.Trace;
 using SqlMiM.ReportingServices.SqlRs;
 using SqlMiM.ReportingServices.Core;
 using System.Collections.ObjectModel;
@@ -221,10 +222,11 @@ namespace SqlMiM.ReportingServices.ReportExportToSharepoint
             };
 
             // Raised on the thread that started the worker, even when DoWork throws, so the
-            // loading flag is always cleared.
+            // loading flag is always cleared and the failure is notified.
             workerRefreshCatalog.RunWorkerCompleted += (sender, e) =>
             {
                 IsLoadingCatalog = false;
+                if (e.Error != null) Notifier.Current.Notify(e.Error);
             };
 
             workerRefreshCatalog.RunWorkerAsync();
@@ -314,12 +316,13 @@ namespace SqlMiM.ReportingServices.ReportExportToSharepoint
             workerWriterCatalog.WorkerReportsProgress = true;
             workerWriterCatalog.DoWork += new DoWorkEventHandler(AsyncWriteCatalog);
             workerWriterCatalog.ProgressChanged += new ProgressChangedEventHandler(AsyncWriteCatalog_ProgressChanged);
-            // Raised on the UI thread after every item is written or DoWork fails; the export can
-            // run again afterwards.
+            // Raised on the UI thread after every item is written or DoWork fails, which is
+            // notified; the export can run again afterwards.
             workerWriterCatalog.RunWorkerCompleted += (sender, e) =>
             {
                 IsGenerating = false;
                 workerWriterCatalog.Dispose();
+                if (e.Error != null) Notifier.Current.Notify(e.Error);
             };
 
             workerWriterCatalog.RunWorkerAsync();

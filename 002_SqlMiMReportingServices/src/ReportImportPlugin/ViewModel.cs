@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Windows.Input;
 using MvvmFoundation.Wpf;
+using SqlMiM.Common.Trace;
 using SqlMiM.ReportingServices.Core;
 using SqlMiM.ReportingServices.ReportExportPlugin;
 using SqlMiM.ReportingServices.SqlRs;
@@ -132,6 +133,7 @@ namespace SqlMiM.ReportingServices.ReportImportPlugin
             workerRefreshCatalog.RunWorkerCompleted += (sender, e) =>
             {
                 IsLoadingCatalog = false;
+                if (e.Error != null) Notifier.Current.Notify(e.Error);
             };
             workerRefreshCatalog.RunWorkerAsync();
         }
@@ -178,6 +180,7 @@ namespace SqlMiM.ReportingServices.ReportImportPlugin
             {
                 IsImporting = false;
                 workerImportCatalog.Dispose();
+                if (e.Error != null) Notifier.Current.Notify(e.Error);
             };
             workerImportCatalog.RunWorkerAsync();
         }
