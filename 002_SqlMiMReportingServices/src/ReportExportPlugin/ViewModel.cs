@@ -224,8 +224,8 @@ namespace SqlMiM.ReportingServices.ReportExportPlugin
             // loading flag is always cleared and the failure is notified.
             workerRefreshCatalog.RunWorkerCompleted += (sender, e) =>
             {
-                IsLoadingCatalog = false;
                 if (e.Error != null) Notifier.Current.Notify(e.Error);
+                IsLoadingCatalog = false;
             };
 
             workerRefreshCatalog.RunWorkerAsync();
@@ -319,9 +319,9 @@ namespace SqlMiM.ReportingServices.ReportExportPlugin
             // notified; the export can run again afterwards.
             workerWriterCatalog.RunWorkerCompleted += (sender, e) =>
             {
+                if (e.Error != null) Notifier.Current.Notify(e.Error);
                 IsGenerating = false;
                 workerWriterCatalog.Dispose();
-                if (e.Error != null) Notifier.Current.Notify(e.Error);
             };
 
             workerWriterCatalog.RunWorkerAsync();

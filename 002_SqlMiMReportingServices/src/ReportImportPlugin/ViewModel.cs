@@ -132,8 +132,8 @@ namespace SqlMiM.ReportingServices.ReportImportPlugin
             };
             workerRefreshCatalog.RunWorkerCompleted += (sender, e) =>
             {
-                IsLoadingCatalog = false;
                 if (e.Error != null) Notifier.Current.Notify(e.Error);
+                IsLoadingCatalog = false;
             };
             workerRefreshCatalog.RunWorkerAsync();
         }
@@ -178,9 +178,9 @@ namespace SqlMiM.ReportingServices.ReportImportPlugin
             workerImportCatalog.ProgressChanged += (sender, e) => ResultWarnings.Add(e.UserState as ResultWarningViewModel);
             workerImportCatalog.RunWorkerCompleted += (sender, e) =>
             {
+                if (e.Error != null) Notifier.Current.Notify(e.Error);
                 IsImporting = false;
                 workerImportCatalog.Dispose();
-                if (e.Error != null) Notifier.Current.Notify(e.Error);
             };
             workerImportCatalog.RunWorkerAsync();
         }
