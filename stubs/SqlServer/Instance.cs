@@ -214,7 +214,7 @@ namespace SqlServerStandIn
         {
             Result result = new Result(new Column("database_schema_table", N), new Column("indexed_columns", N), new Column("included_columns", N),
                 new Column("potential_user_seeks", BI), new Column("potential_last_user_seek", D), new Column("potential_user_scans", BI),
-                new Column("potential_last_user_scan", D), new Column("potential_impact", I), new Column("potential_reduced_avg_user_cost", F),
+                new Column("potential_last_user_scan", D), new Column("potential_impact", BI), new Column("potential_reduced_avg_user_cost", F),
                 new Column("potential_pct_gain_user_impact", F));
             short databaseId = (short)parameters["DatabaseId"];
             var rows = root.Elements("missingIndex").Where(m => (short)(int)m.Attribute("database_id") == databaseId).Select(m =>
@@ -225,10 +225,10 @@ namespace SqlServerStandIn
                 {
                     (string)m.Attribute("statement"), (equality == null ? "" : equality + ", ") + (inequality ?? ""), (string)m.Attribute("included_columns"),
                     Long(m, "user_seeks"), result.Columns[4].Read(m, "last_user_seek"), Long(m, "user_scans"), result.Columns[6].Read(m, "last_user_scan"),
-                    (int)(cost * impact * (Long(m, "user_scans") + Long(m, "user_seeks"))), cost, impact
+                    (long)(cost * impact * (Long(m, "user_scans") + Long(m, "user_seeks"))), cost, impact
                 };
             });
-            result.Rows.AddRange(rows.OrderBy(r => (int)r[7]));
+            result.Rows.AddRange(rows.OrderBy(r => (long)r[7]));
             return result;
         }
 

@@ -62,6 +62,8 @@ namespace SqlMiM.Tests
             Assert.Equal(2.5, indexes[1].PotentialReducedAvgUserCost);
             Assert.Equal(new DateTime(2026, 12, 11, 12, 0, 0), indexes[1].PotentialLastUserSeek);
             Assert.Null(indexes[1].PotentialLastUserScan);
+            // Millions of seeks take the impact past the int range.
+            Assert.Equal(8100008100L, Assert.Single(IndexesService.Current.GetPotentialIndexes(UserDatabase("Stock"))).PotentialImpact);
         }
 
         [Fact]

@@ -138,7 +138,7 @@ namespace SqlMiM.Tests
   <missingIndex database_id='5' statement='[Sales].[dbo].[Orders]' equality_columns='[CustomerId]' inequality_columns='[Date]' included_columns='[Total]'
                 user_seeks='6' user_scans='4' last_user_seek='2026-12-11T12:00:00' avg_total_user_cost='2.5' avg_user_impact='40' />
   <missingIndex database_id='5' statement='[Sales].[dbo].[Customers]' inequality_columns='[City]' user_seeks='1' user_scans='0' avg_total_user_cost='10' avg_user_impact='50' />
-  <missingIndex database_id='6' statement='[Stock].[dbo].[Items]' equality_columns='[Code]' user_seeks='9' user_scans='9' avg_total_user_cost='1' avg_user_impact='90' />
+  <missingIndex database_id='6' statement='[Stock].[dbo].[Items]' equality_columns='[Code]' user_seeks='9000000' user_scans='9' avg_total_user_cost='10' avg_user_impact='90' />
   <session session_id='1' is_user_process='0' status='running' />
   <session session_id='51' is_user_process='1' status='running' />
   <session session_id='51' is_user_process='1' status='running' />

@@ -152,9 +152,9 @@ namespace SqlMiM.SqlIndexes.Core
                         index.PotentialLastUserSeek = rdr["potential_last_user_seek"] == DBNull.Value ? (DateTime?)null : (DateTime?)rdr["potential_last_user_seek"];
                         index.PotentialUserScans = rdr["potential_user_scans"] != DBNull.Value ? (long)rdr["potential_user_scans"] : 0;
                         index.PotentialLastUserScan = rdr["potential_last_user_scan"] == DBNull.Value ? (DateTime?)null : (DateTime?)rdr["potential_last_user_scan"];
-                        // potential_impact is cast to Int in the query, so the (int) unbox matches
+                        // potential_impact is cast to bigint in the query, so the (long) unbox matches
                         // it.
-                        index.PotentialImpact = rdr["potential_impact"] != DBNull.Value ? (int)rdr["potential_impact"] : 0;
+                        index.PotentialImpact = rdr["potential_impact"] != DBNull.Value ? (long)rdr["potential_impact"] : 0;
                         index.PotentialReducedAvgUserCost = rdr["potential_reduced_avg_user_cost"] != DBNull.Value ? (double)rdr["potential_reduced_avg_user_cost"] : 0;
                         index.PotentialPctGainUserImpact = rdr["potential_pct_gain_user_impact"] != DBNull.Value ? (double)rdr["potential_pct_gain_user_impact"] : 0;
 
@@ -286,7 +286,7 @@ namespace SqlMiM.SqlIndexes.Core
             sb.AppendLine(string.Format("        SELECT top {0} i.id,i.name,i.indid, ((8* i.reserved)/1024) as size, i.rows, ", maxIndexCount.ToString()));
             sb.AppendLine("              [user_seeks] ,[user_scans] ,[last_user_seek], [last_user_scan], [last_user_update] ");
             sb.AppendLine("        FROM sysindexes i ");
-            sb.AppendLine("        Inner Join sys.dm_db_index_usage_stats ius ON i.id = ius.object_id AND i.indid = ius.index_id ");
+            sb.AppendLine("        Inner Join sys.dm_db_index_usage_stats ius ON i.id = ius.object_id AND i.indid = ius.index_id AND ius.database_id = DB_ID() ");
             sb.AppendLine("        WHERE i.dpages > 0   ");
             sb.AppendLine("       ORDER BY size desc, rows desc ");
             sb.AppendLine("    ) ");
@@ -340,7 +340,7 @@ namespace SqlMiM.SqlIndexes.Core
             sb.AppendLine("CAST(INDEXPROPERTY(i.object_id, i.name, N'IsPadIndex') AS bit) AS pad_index, ");
             sb.AppendLine("CAST(INDEXPROPERTY(i.object_id, i.name, N'IsFulltextKey') AS bit) AS is_full_text_key ");
             sb.AppendLine("from sys.indexes i   ");
-            sb.AppendLine("left outer join sys.dm_db_index_usage_stats d on d.object_id = i.object_id and i.index_id = d.index_id   ");
+            sb.AppendLine("left outer join sys.dm_db_index_usage_stats d on d.object_id = i.object_id and i.index_id = d.index_id and d.database_id = DB_ID()   ");
             sb.AppendLine("left outer join  ");
             sb.AppendLine("	(select distinct object_id, index_id,  ");
             // FOR XML PATH('') concatenates ',name' for each row of sys.index_columns, and STUFF
@@ -382,8 +382,8 @@ namespace SqlMiM.SqlIndexes.Core
             sb.AppendLine("	    migs.user_scans as potential_user_scans,  ");
             sb.AppendLine("	    migs.last_user_scan as potential_last_user_scan,  ");
             // For example, cost 2.5, impact 40, 6 seeks and 4 scans give 2.5 * 40 * 10 = 1000. The
-            // cast to Int drops any fraction.
-            sb.AppendLine("	    cast((migs.avg_total_user_cost * migs.avg_user_impact * (migs.user_scans + migs.user_seeks)) as Int) as potential_impact, ");
+            // cast to bigint drops any fraction.
+            sb.AppendLine("	    cast((migs.avg_total_user_cost * migs.avg_user_impact * (migs.user_scans + migs.user_seeks)) as bigint) as potential_impact, ");
             sb.AppendLine("	    migs.avg_total_user_cost as potential_reduced_avg_user_cost,  ");
             sb.AppendLine("	    migs.avg_user_impact as potential_pct_gain_user_impact ");
 

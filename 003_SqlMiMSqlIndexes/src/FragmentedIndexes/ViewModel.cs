@@ -12,6 +12,7 @@ using SqlMiM.SqlIndexes.ViewModel;
 using SqlMiM.Common.Core;
 using SqlMiM.Common.Framework.Configuration;
 using SqlMiM.Common.Model;
+using SqlMiM.Common.Trace;
 
 namespace SqlMiM.SqlIndexes.FragmentedIndexes {
     /// <summary>
@@ -77,13 +78,16 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
 
             bgwGetFragmentedIndexse.DoWork += (sender, args) => {
                 if (Databases != null)
-                    internalGetFragmentedIndexes();
+                    internalGetFragmentedIndexes((BackgroundWorker)sender, (List<DatabaseView>)args.Argument);
             };
 
             // BackgroundWorker raises this on the thread that called RunWorkerAsync, here the UI
             // thread. That is why adding to the bound collection is allowed here but not in
             // DoWork.
             bgwGetFragmentedIndexse.ProgressChanged += (sender, args) => {
+                // Reports of an earlier search still running are dropped, so they do not mix in.
+                if (sender != bgwGetFragmentedIndexse)
+                    return;
                 // One list arrives per ticked database. A null or non-list state is ignored.
                 List<FragmentedIndex> al = args.UserState as List<FragmentedIndex>;
                 if (al == null)
@@ -97,9 +101,12 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
             };
 
             bgwGetFragmentedIndexse.RunWorkerCompleted += (sender, args) => {
+                if (args.Error != null)
+                    Notifier.Current.Notify(args.Error);
             };
 
-            bgwGetFragmentedIndexse.RunWorkerAsync();
+            // The worker reads a copy of the list, which a refresh may rebuild meanwhile.
+            bgwGetFragmentedIndexse.RunWorkerAsync(new List<DatabaseView>(Databases));
         }
 
         /// <summary>
@@ -107,17 +114,16 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
         /// database by database. The percentage is always 0. With no databases listed or none
         /// ticked, nothing is reported.
         /// </summary>
-        private void internalGetFragmentedIndexes() {
-            if (Databases == null || Databases.Count == 0)
+        private void internalGetFragmentedIndexes(BackgroundWorker worker, List<DatabaseView> databases) {
+            if (databases == null || databases.Count == 0)
                 return;
 
             List<FragmentedIndex> al;
-            foreach (DatabaseView dbView in Databases) {
+            foreach (DatabaseView dbView in databases) {
                 if (dbView.IsChecked) {
                     al = IndexesService.Current.GetFragmentedIndexes(dbView.Database);
-                    // Reports through the worker created by the most recent GetFragmentedIndexes
-                    // call.
-                    bgwGetFragmentedIndexse.ReportProgress(0, al);
+                    // Reports through the worker that runs this search.
+                    worker.ReportProgress(0, al);
                 }
             }
         }
@@ -175,8 +181,14 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
             };
 
             // Runs on the UI thread, so filling the bound Databases list is allowed. A null result
-            // leaves the list empty.
+            // leaves the list empty, as does a load that a newer one replaced or that failed.
             bgw.RunWorkerCompleted += (sender, args) => {
+                if (sender != bgw)
+                    return;
+                if (args.Error != null) {
+                    Notifier.Current.Notify(args.Error);
+                    return;
+                }
                 List<Database> databases = args.Result as List<Database>;
                 if (databases == null)
                     return;

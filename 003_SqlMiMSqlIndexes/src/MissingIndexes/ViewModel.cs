@@ -12,6 +12,7 @@ using SqlMiM.SqlIndexes.ViewModel;
 using SqlMiM.Common.Core;
 using SqlMiM.Common.Framework.Configuration;
 using SqlMiM.Common.Model;
+using SqlMiM.Common.Trace;
 
 namespace SqlMiM.SqlIndexes.MissingIndexes {
     /// <summary>
@@ -78,13 +79,16 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
 
             bgwGetPotentialIndexse.DoWork += (sender, args) => {
                 if (Databases != null)
-                    internalGetPotentialIndexes();
+                    internalGetPotentialIndexes((BackgroundWorker)sender, (List<DatabaseView>)args.Argument);
             };
 
             // BackgroundWorker raises this on the thread that called RunWorkerAsync, here the UI
             // thread. That is why adding to the bound collection is allowed here but not in
             // DoWork.
             bgwGetPotentialIndexse.ProgressChanged += (sender, args) => {
+                // Reports of an earlier search still running are dropped, so they do not mix in.
+                if (sender != bgwGetPotentialIndexse)
+                    return;
                 // One list arrives per ticked database. A null or non-list state is ignored.
                 List<PotentialIndex> al = args.UserState as List<PotentialIndex>;
                 if (al == null)
@@ -97,9 +101,12 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
             };
 
             bgwGetPotentialIndexse.RunWorkerCompleted += (sender, args) => {
+                if (args.Error != null)
+                    Notifier.Current.Notify(args.Error);
             };
 
-            bgwGetPotentialIndexse.RunWorkerAsync();
+            // The worker reads a copy of the list, which a refresh may rebuild meanwhile.
+            bgwGetPotentialIndexse.RunWorkerAsync(new List<DatabaseView>(Databases));
         }
 
         /// <summary>
@@ -107,17 +114,16 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
         /// database by database. The percentage is always 0. With no databases listed or none
         /// ticked, nothing is reported.
         /// </summary>
-        private void internalGetPotentialIndexes() {
-            if (Databases == null || Databases.Count == 0)
+        private void internalGetPotentialIndexes(BackgroundWorker worker, List<DatabaseView> databases) {
+            if (databases == null || databases.Count == 0)
                 return;
 
             List<PotentialIndex> al;
-            foreach (DatabaseView dbView in Databases) {
+            foreach (DatabaseView dbView in databases) {
                 if (dbView.IsChecked) {
                     al = IndexesService.Current.GetPotentialIndexes(dbView.Database);
-                    // Reports through the worker created by the most recent GetPotentialIndexes
-                    // call.
-                    bgwGetPotentialIndexse.ReportProgress(0, al);
+                    // Reports through the worker that runs this search.
+                    worker.ReportProgress(0, al);
                 }
             }
         }
@@ -175,8 +181,14 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
             };
 
             // Runs on the UI thread, so filling the bound Databases list is allowed. A null result
-            // leaves the list empty.
+            // leaves the list empty, as does a load that a newer one replaced or that failed.
             bgw.RunWorkerCompleted += (sender, args) => {
+                if (sender != bgw)
+                    return;
+                if (args.Error != null) {
+                    Notifier.Current.Notify(args.Error);
+                    return;
+                }
                 List<Database> databases = args.Result as List<Database>;
                 if (databases == null)
                     return;

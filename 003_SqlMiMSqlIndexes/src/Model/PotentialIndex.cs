@@ -23,7 +23,7 @@ namespace SqlMiM.SqlIndexes.Model
         DateTime? potentialLastUserSeek;
         long potentialUserScans;
         DateTime? potentialLastUserScan;
-        int potentialImpact;
+        long potentialImpact;
         double potentialReducedAvgUserCost;
         double potentialPctGainUserImpact;
 
@@ -93,7 +93,7 @@ namespace SqlMiM.SqlIndexes.Model
         /// Filled from avg_total_user_cost * avg_user_impact * (user_scans + user_seeks), with the
         /// fraction truncated by the query.
         /// </summary>
-        public int PotentialImpact
+        public long PotentialImpact
         {
             get { return potentialImpact; }
             set { potentialImpact = value; }

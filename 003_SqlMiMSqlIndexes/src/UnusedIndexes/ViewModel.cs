@@ -12,6 +12,7 @@ using SqlMiM.SqlIndexes.Core;
 using SqlMiM.SqlIndexes.ViewModel;
 using MvvmFoundation.Wpf;
 using SqlMiM.Common.Framework;
+using SqlMiM.Common.Trace;
 
 namespace SqlMiM.SqlIndexes.UnusedIndexes
 {
@@ -94,12 +95,15 @@ namespace SqlMiM.SqlIndexes.UnusedIndexes
             bgwGetUnusedIndexse.DoWork += (sender, args) =>
             {
                 if (Databases != null)
-                    internalGetUnusedIndexes();
+                    internalGetUnusedIndexes((BackgroundWorker)sender, (List<DatabaseView>)args.Argument);
             };
             // Progress handlers run on the thread that started the worker, here the UI thread, so
             // adding to the bound collection is allowed.
             bgwGetUnusedIndexse.ProgressChanged += (sender, args) =>
             {
+                // Reports of an earlier search still running are dropped, so they do not mix in.
+                if (sender != bgwGetUnusedIndexse)
+                    return;
                 List<Model.UnusedIndex> tmpIndexes = args.UserState as List<Model.UnusedIndex>;
                 // A database for which the service gives no list adds nothing.
                 if (tmpIndexes == null)
@@ -112,24 +116,26 @@ namespace SqlMiM.SqlIndexes.UnusedIndexes
             };
             bgwGetUnusedIndexse.RunWorkerCompleted += (sender, args) =>
             {
-
+                if (args.Error != null)
+                    Notifier.Current.Notify(args.Error);
             };
-            bgwGetUnusedIndexse.RunWorkerAsync();
+            // The worker reads a copy of the list, which a refresh may rebuild meanwhile.
+            bgwGetUnusedIndexse.RunWorkerAsync(new List<DatabaseView>(Databases));
         }
 
-        private void internalGetUnusedIndexes()
+        private void internalGetUnusedIndexes(BackgroundWorker worker, List<DatabaseView> databases)
         {
-            if (Databases == null || Databases.Count == 0)
+            if (databases == null || databases.Count == 0)
                 return;
 
-            foreach (DatabaseView view in Databases)
+            foreach (DatabaseView view in databases)
             {
                 if (view.IsChecked)
                 {
                     List<Model.UnusedIndex> indexes = IndexesService.Current.GetUnusedIndexes(view.Database);
                     // The percentage is unused. The state carries one database's indexes, so
                     // results appear database by database.
-                    bgwGetUnusedIndexse.ReportProgress(0, indexes);
+                    worker.ReportProgress(0, indexes);
                 }
             }
 
@@ -197,9 +203,17 @@ namespace SqlMiM.SqlIndexes.UnusedIndexes
                 var GetSysTable = (bool)configurationObject.GetProperty("GetSystemTables", false);
                 args.Result = DatabasesService.Current.GetDatabases(GetSysTable);
             };
-            // Runs on the UI thread, so the bound list is filled here rather than in DoWork.
+            // Runs on the UI thread, so the bound list is filled here rather than in DoWork. A load
+            // that a newer one replaced adds nothing, and a failed one is notified.
             bgw.RunWorkerCompleted += (sender, args) =>
             {
+                if (sender != bgw)
+                    return;
+                if (args.Error != null)
+                {
+                    Notifier.Current.Notify(args.Error);
+                    return;
+                }
                 List<Database> databases = args.Result as List<Database>;
                 if (databases == null)
                     return;
