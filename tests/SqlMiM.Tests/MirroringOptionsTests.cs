@@ -26,6 +26,12 @@ namespace SqlMiM.Tests
 
             Assert.NotEmpty(viewModel.MirrorCounters);
             Assert.All(viewModel.MirrorCounters, c => Assert.Equal(viewModel.MirrorCategory.CategoryName, c.CategoryName));
+
+            // Another category: the instance picked for the first one is gone with its list.
+            string instance = viewModel.MirrorInstance;
+            viewModel.MirrorCategory = viewModel.MirrorCategories.Last(c => c.GetInstanceNames().Length > 0 && !c.GetInstanceNames().Contains(instance));
+            Assert.Null(viewModel.MirrorInstances);
+            Assert.False(viewModel.SelectMirrorCountersCommand.CanExecute(null));
         }
 
         [Fact]

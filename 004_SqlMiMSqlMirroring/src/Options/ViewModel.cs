@@ -44,9 +44,10 @@ namespace SqlMiM.SqlMirroring.Options
             }
             set
             {
-                // PrincipalInstance is not cleared here, so it can still name an instance of a
-                // previously chosen category.
+                // The instances of a previously chosen category are cleared, so none of them can
+                // reach the counters command of this one.
                 principalCategory = value; RaisePropertyChanged("PrincipalCategory");
+                PrincipalInstances = null; PrincipalInstance = null;
             }
         }
 
@@ -87,6 +88,7 @@ namespace SqlMiM.SqlMirroring.Options
             set
             {
                 mirrorCategory = value; RaisePropertyChanged("MirrorCategory");
+                MirrorInstances = null; MirrorInstance = null;
             }
         }
 
