@@ -273,8 +273,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Per database above id 4, the I/O of its files but the log file, by database name. A
-        /// database without a log file has no row, as the statement's subquery gives NULL there.
+        /// Per database above id 4, the I/O of its files but the log files, by database name.
         /// </summary>
         Result FileUsages()
         {
@@ -283,10 +282,7 @@ namespace SqlServerStandIn
             const double OneMo = 1024 * 1024;
             foreach (XElement db in root.Elements("database").Where(d => (int)d.Attribute("database_id") > 4).OrderBy(d => (string)d.Attribute("name")))
             {
-                List<XElement> files = db.Descendants("file").ToList();
-                List<XElement> logs = files.Where(f => (int)f.Attribute("type") == 1).ToList();
-                if (logs.Count != 1) continue;
-                files = files.Where(f => (int)f.Attribute("file_id") != (int)logs[0].Attribute("file_id")).ToList();
+                List<XElement> files = db.Descendants("file").Where(f => (int)f.Attribute("type") != 1).ToList();
                 if (files.Count == 0) continue;
                 result.Rows.Add(new object[]
                 {

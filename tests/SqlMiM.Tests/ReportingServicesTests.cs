@@ -159,7 +159,7 @@ namespace SqlMiM.Tests
             Assert.All(import.ResultWarnings, r => Assert.Equal("/Images/cancel.png", r.IconResult));
         }
 
-        class InlineSynchronizationContext : SynchronizationContext
+        internal class InlineSynchronizationContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state)
             {

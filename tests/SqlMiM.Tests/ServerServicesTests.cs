@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using SqlMiM.Common.Core;
 using SqlMiM.Common.Model;
 using SqlMiM.SqlServer.Core;
 using SqlMiM.SqlServer.Model;
 using Xunit;
+using SpaceManagementViewModel = SqlMiM.SqlServer.SpaceManagement.ViewModel;
+using SpaceUsageViewModel = SqlMiM.SqlServer.SpaceUsage.ViewModel;
+using ServerStatsViewModel = SqlMiM.SqlServer.ServerStats.ViewModel;
 
 namespace SqlMiM.Tests
 {
@@ -67,6 +71,37 @@ namespace SqlMiM.Tests
                 Assert.Equal(1.0, sales.WritesMo);
                 Assert.Equal(20, sales.TotalIo);
                 Assert.Equal(4.0, sales.TotalIoMo);
+            }
+        }
+
+        [Fact]
+        public void A_refresh_during_the_first_load_lists_each_database_once()
+        {
+            SynchronizationContext previousContext = SynchronizationContext.Current;
+            // Workers report on their own thread, in order, as they would on a window's.
+            SynchronizationContext.SetSynchronizationContext(new ReportingServicesTests.InlineSynchronizationContext());
+            try
+            {
+                using (new SqlServerStandInFixture())
+                {
+                    SpaceUsageViewModel usage = new SpaceUsageViewModel();
+                    usage.Load();
+                    SpaceManagementViewModel space = new SpaceManagementViewModel();
+                    space.Load();
+                    ServerStatsViewModel stats = new ServerStatsViewModel();
+                    stats.Load();
+
+                    // Long enough for the replaced loads to end too.
+                    Thread.Sleep(TimeSpan.FromSeconds(2));
+
+                    Assert.Equal(new[] { "Sales", "Stock" }, usage.SpaceUsages.Select(s => s.FilesStat.DatabaseName));
+                    Assert.Equal(new[] { "Sales", "Stock" }, space.SpaceDatabases.Select(s => s.Database.Name));
+                    Assert.Equal(3, stats.ServerInfo.InputsOutuputs.Count);
+                }
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previousContext);
             }
         }
 

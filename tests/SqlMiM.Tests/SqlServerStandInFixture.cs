@@ -127,6 +127,7 @@ namespace SqlMiM.Tests
       <file file_id='4' name='Sales_idx' type='0' size='0' space_used='0' />
     </filegroup>
     <file file_id='2' name='Sales_log' type='1' size='64' space_used='10' num_of_reads='100' num_of_bytes_read='104857600' num_of_writes='900' num_of_bytes_written='104857600' />
+    <file file_id='5' name='Sales_log2' type='1' size='64' space_used='1' num_of_reads='3' num_of_bytes_read='1048576' num_of_writes='3' num_of_bytes_written='1048576' />
   </database>
   <database database_id='6' name='Stock' state='0' is_read_only='1' is_in_standby='0' is_auto_close_on='1' is_auto_shrink_on='0' is_auto_create_stats_on='0' is_auto_update_stats_on='0' is_fulltext_enabled='0'>
     <filegroup data_space_id='1' name='PRIMARY'>

@@ -58,16 +58,16 @@ namespace SqlMiM.SqlServer.Core
             SqlDataReader rdr = null;
             try
             {
-                // The commands are cached and shared, so each call must rebind them to its own new
-                // connection before executing.
-                Common.Core.ServerServices.Current.SelectServerInfosCommand.Connection = conn;
-                SelectServerInfos2Command.Connection = conn;
-                SelectServerIOCommand.Connection = conn;
+                // Each call runs its own commands from the cached texts, on its own new
+                // connection, so concurrent calls do not overwrite each other's connection.
+                SqlCommand selectServerInfos = new SqlCommand(Common.Core.ServerServices.Current.SelectServerInfosCommand.CommandText, conn);
+                SqlCommand selectServerInfos2 = new SqlCommand(SelectServerInfos2Command.CommandText, conn);
+                SqlCommand selectServerIO = new SqlCommand(SelectServerIOCommand.CommandText, conn);
                 conn.Open();
 
 
                 // 1st request
-                rdr = Common.Core.ServerServices.Current.SelectServerInfosCommand.ExecuteReader();
+                rdr = selectServerInfos.ExecuteReader();
                 // Returning here still runs the finally block, so the connection and reader are
                 // disposed.
                 if (!rdr.HasRows) return null;
@@ -84,7 +84,7 @@ namespace SqlMiM.SqlServer.Core
                 rdr.Close();
 
                 // 2nd request
-                rdr = SelectServerInfos2Command.ExecuteReader();
+                rdr = selectServerInfos2.ExecuteReader();
                 while (rdr.Read())
                 {
                     // A NULL start time falls back to the local current time. A NULL count falls
@@ -103,7 +103,7 @@ namespace SqlMiM.SqlServer.Core
 
 
                 // 3rd request
-                rdr = SelectServerIOCommand.ExecuteReader();
+                rdr = selectServerIO.ExecuteReader();
                 while (rdr.Read())
                 {
                     ServerInputOutput ios = new ServerInputOutput();

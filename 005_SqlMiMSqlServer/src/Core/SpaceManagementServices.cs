@@ -56,11 +56,11 @@ namespace SqlMiM.SqlServer.Core
             SqlDataReader rd = null;
             try
             {
-                // The shared cached command gets a new connection on every call, so concurrent
-                // callers of the same instance would overwrite each other's connection.
-                SelectFileUsagesCommand.Connection = cnx;
+                // Each call runs its own command from the cached text, so concurrent callers of
+                // the same instance do not overwrite each other's connection.
+                SqlCommand command = new SqlCommand( SelectFileUsagesCommand.CommandText, cnx );
                 cnx.Open( );
-                rd = SelectFileUsagesCommand.ExecuteReader( );
+                rd = command.ExecuteReader( );
                 // With no rows the method returns null rather than an empty list, and callers
                 // treat null as nothing to show.
                 if( rd.HasRows )
@@ -129,9 +129,9 @@ namespace SqlMiM.SqlServer.Core
             SqlDataReader rd = null;
             try
             {
-                SelectFileGroupsCommand.Connection = cnx;
+                SqlCommand command = new SqlCommand( SelectFileGroupsCommand.CommandText, cnx );
                 cnx.Open();
-                rd = SelectFileGroupsCommand.ExecuteReader();
+                rd = command.ExecuteReader();
                 if( rd.HasRows )
                 {
                     results = new List<FileGroup>( );
@@ -207,7 +207,7 @@ namespace SqlMiM.SqlServer.Core
                     sb.AppendLine( "    , sum(vfs.num_of_writes + vfs.num_of_reads) as [TotalIo] "  );
                     sb.AppendLine( "    From sys.dm_io_virtual_file_stats(null, null) vfs "  );
                     // Files of type 1 are excluded, which leaves only data files in the totals.
-                    sb.AppendLine("    Where vfs.file_id <> (Select mf.file_id from sys.master_files mf where mf.type = 1 and mf.database_id = vfs.database_id) " );                 
+                    sb.AppendLine("    Where vfs.file_id not in (Select mf.file_id from sys.master_files mf where mf.type = 1 and mf.database_id = vfs.database_id) " );                 
                     // Database ids 1 to 4 are excluded from the list.
                     sb.AppendLine( "    And vfs.database_id > 4 "  );
                     sb.AppendLine( "    Group by vfs.sample_ms, vfs.database_id "  );

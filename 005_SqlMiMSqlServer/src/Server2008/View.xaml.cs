@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.ComponentModel;
 using System.Windows.Threading;
 using SqlMiM.Common.UserControls.PerfGraph;
+using SqlMiM.Common.Trace;
 
 namespace SqlMiM.SqlServer.Server2008
 {
@@ -55,8 +56,13 @@ namespace SqlMiM.SqlServer.Server2008
             loader.RunWorkerCompleted += ( sender, args ) =>
             {
                 // The timer is only created once the counters exist, so GetPerfs_DoWork never runs
-                // against the ten-slot array with its null entries. The DispatcherTimer
-                // constructor with a handler starts it immediately.
+                // against an array with null entries; a failed setup is notified instead. The
+                // DispatcherTimer constructor with a handler starts it immediately.
+                if( args.Error != null )
+                {
+                    Notifier.Current.Notify( args.Error );
+                    return;
+                }
                 timer = new DispatcherTimer( ( TimeSpan )FindResource( "updateInterval" ), DispatcherPriority.Background, GetPerfs_DoWork, Dispatcher.CurrentDispatcher );
             };
 

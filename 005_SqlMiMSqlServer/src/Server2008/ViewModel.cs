@@ -87,7 +87,7 @@ namespace SqlMiM.SqlServer.Server2008
 
 
             // Creating performance counters can be slow, so it runs off the UI thread. The timer
-            // is created only after setup has finished.
+            // is created only after setup has succeeded; a failed setup is notified.
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork +=
                 (object sender, DoWorkEventArgs args) =>
@@ -97,6 +97,11 @@ namespace SqlMiM.SqlServer.Server2008
             worker.RunWorkerCompleted +=
                 (object sender, RunWorkerCompletedEventArgs args) =>
                 {
+                   if (args.Error != null)
+                   {
+                       Notifier.Current.Notify(args.Error);
+                       return;
+                   }
                    // This runs on the thread that started the worker, so the timer is bound to
                    // that thread's dispatcher and its ticks can modify the bound collection.
                    timer = new DispatcherTimer(TimeSpan.FromSeconds(10), DispatcherPriority.Background, GetPerfs_DoWork, Dispatcher.CurrentDispatcher);

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using SqlMiM.Common.Core;
 using Model=SqlMiM.SqlServer.Model;
 using MvvmFoundation.Wpf;
+using SqlMiM.Common.Trace;
 
 namespace SqlMiM.SqlServer.ServerStats
 {
@@ -49,6 +50,12 @@ namespace SqlMiM.SqlServer.ServerStats
             bgw.RunWorkerCompleted +=
                 (object sender, RunWorkerCompletedEventArgs args) =>
                 {
+                    // A failed load is notified and keeps the data shown.
+                    if (args.Error != null)
+                    {
+                        Notifier.Current.Notify(args.Error);
+                        return;
+                    }
                     // The cast yields null when the service returned null, so the bound view then
                     // shows no server data.
                     ServerInfo = args.Result as Model.ServerInfo;

@@ -8,6 +8,7 @@ using SqlMiM.Common.Core;
 using SqlMiM.SqlServer.Core;
 using SqlMiM.Common.Model;
 using SqlMiM.SqlServer.Model;
+using SqlMiM.Common.Trace;
 
 namespace SqlMiM.SqlServer.SpaceManagement
 {
@@ -62,17 +63,23 @@ namespace SqlMiM.SqlServer.SpaceManagement
             bgw.WorkerReportsProgress = true;
             bgw.DoWork += ( sender, args ) =>
             {
-                internalGetSpaces( );            
+                internalGetSpaces( ( BackgroundWorker )sender );            
             };
 
             // ProgressChanged runs on the thread that started the worker, which is the only place
-            // the bound collection may be changed.
+            // the bound collection may be changed. Reports of a load that a newer one replaced
+            // are dropped.
             bgw.ProgressChanged += ( sender, args ) =>
             {
-                if( args.UserState == null )
+                if( args.UserState == null || sender != bgw )
                     return;
 
                 SpaceDatabases.Add( args.UserState as DatabaseFilesGroupsView );
+            };
+            bgw.RunWorkerCompleted += ( sender, args ) =>
+            {
+                if( args.Error != null )
+                    Notifier.Current.Notify( args.Error );
             };
             bgw.RunWorkerAsync();
         }
@@ -81,7 +88,7 @@ namespace SqlMiM.SqlServer.SpaceManagement
         /// Runs on the worker thread. It must not touch SpaceDatabases directly and hands each
         /// finished view to ReportProgress instead.
         /// </summary>
-        void internalGetSpaces( )
+        void internalGetSpaces( BackgroundWorker worker )
         {
             List<Database> databases = DatabasesService.Current.GetDatabases(false);
             if( databases == null )
@@ -103,7 +110,7 @@ namespace SqlMiM.SqlServer.SpaceManagement
 
                     // The percentage is unused. Only the user state carries data, and the handler
                     // ignores a null state.
-                    bgw.ReportProgress( 0, dbfgView );
+                    worker.ReportProgress( 0, dbfgView );
                 }
 
             }

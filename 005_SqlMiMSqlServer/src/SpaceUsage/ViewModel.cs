@@ -5,6 +5,7 @@ using MvvmFoundation.Wpf;
 using SqlMiM.SqlServer.ViewModel;
 using SqlMiM.SqlServer.Core;
 using SqlMiM.SqlServer.Model;
+using SqlMiM.Common.Trace;
 
 namespace SqlMiM.SqlServer.SpaceUsage
 {
@@ -38,7 +39,7 @@ namespace SqlMiM.SqlServer.SpaceUsage
         public void Load( )
         {
             // Clearing first means a refresh shows only the rows from this run. A load still in
-            // flight keeps its own worker and can still add rows after this clear.
+            // flight keeps its own worker, whose rows are dropped when it completes.
             SpaceUsages.Clear( );
             bgw = new BackgroundWorker( );
 
@@ -51,6 +52,13 @@ namespace SqlMiM.SqlServer.SpaceUsage
             // the bound collection here happens on the UI thread.
             bgw.RunWorkerCompleted += ( sender, args ) =>
             {
+                if( sender != bgw )
+                    return;
+                if( args.Error != null )
+                {
+                    Notifier.Current.Notify( args.Error );
+                    return;
+                }
                 List<FilesStat> stats = args.Result as List<FilesStat>;
                 // A null result means the query found no rows or failed and was reported; the list
                 // is then left empty.
