@@ -58,7 +58,7 @@ namespace SqlMiM.Tests
             Database sales = user[1];
             Assert.Equal(5, sales.Id);
             Assert.Equal(new DateTime(2026, 1, 15, 10, 30, 0), sales.CreatedDate);
-            Assert.Equal((byte)100, sales.CompatibilytLevel);
+            Assert.Equal((byte)100, sales.CompatibilityLevel);
             Assert.Equal("FULL", sales.RecoveryModelDescription);
             Assert.True(sales.IsAutoShrink);
             Assert.True(sales.IsFullTextEnabled);
@@ -69,7 +69,7 @@ namespace SqlMiM.Tests
         {
             Database stock = DatabasesService.Current.GetDatabases(false).Single(d => d.Name == "Stock");
 
-            Assert.Equal((byte)0, stock.CompatibilytLevel);
+            Assert.Equal((byte)0, stock.CompatibilityLevel);
             Assert.Null(stock.CollationName);
             Assert.Null(stock.StateDescription);
             Assert.True(stock.IsReadOnly);

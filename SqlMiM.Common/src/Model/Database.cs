@@ -15,7 +15,7 @@ namespace SqlMiM.Common.Model
 
         public DateTime CreatedDate { get; set; }
 
-        public Byte CompatibilytLevel { get; set; }
+        public Byte CompatibilityLevel { get; set; }
 
         public String CollationName { get; set; }
 
@@ -59,12 +59,12 @@ namespace SqlMiM.Common.Model
             // and NULL text columns become null through "as". Unboxing needs the exact stored
             // types: int for database_id, tinyint for the Byte fields, bit for the flags.
             // database_id and the flags have no DBNull check, so they must never be NULL.
-            Database earchResult = new Database()
+            Database database = new Database()
             {
                 Name = reader["name"] as String,
                 Id = (Int32)reader["database_id"],
                 CreatedDate = reader["create_date"]  != DBNull.Value ? (DateTime)reader["create_date"] : DateTime.Now,
-                CompatibilytLevel = reader["compatibility_level"]  != DBNull.Value ? (Byte)reader["compatibility_level"] : (Byte)0,
+                CompatibilityLevel = reader["compatibility_level"]  != DBNull.Value ? (Byte)reader["compatibility_level"] : (Byte)0,
                 CollationName = reader["collation_name"] as String,
                 UserAccess = reader["user_access"] != DBNull.Value ? (Byte)reader["user_access"] : (Byte)0,
                 UserAccessDescription = reader["user_access_desc"] as String,
@@ -83,7 +83,7 @@ namespace SqlMiM.Common.Model
                 IsFullTextEnabled = (Boolean)reader["is_fulltext_enabled"]
             };                                   
 
-            return earchResult;
+            return database;
         }
     }
 }

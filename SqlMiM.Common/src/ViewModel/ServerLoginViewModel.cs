@@ -397,14 +397,14 @@ namespace SqlMiM.Common.ViewModel
 
       SqlServerInfo.Seek();
 
-      //load server names on network now
-      var networkServerTable = SmoApplication.EnumAvailableSqlServers(true);
+      //load local servers
+      var localServerTable = SmoApplication.EnumAvailableSqlServers(true);
       // The argument is SMO's localOnly flag, so this call lists local instances and the second
       // call lists those found on the network.
-      if (networkServerTable != null && networkServerTable.Rows != null && networkServerTable.Rows.Count > 0)
+      if (localServerTable != null && localServerTable.Rows != null && localServerTable.Rows.Count > 0)
       {
         list = new List<ServerIdentityView>();
-        foreach (DataRow row in networkServerTable.Rows)
+        foreach (DataRow row in localServerTable.Rows)
         {
           ServerIdentityView identity = new ServerIdentityView();
           identity.Instance = row["Instance"] as string;
@@ -418,10 +418,10 @@ namespace SqlMiM.Common.ViewModel
         }
       }
 
-      //load local servers
-      var localServerTable = SmoApplication.EnumAvailableSqlServers(false);
+      //load server names on network now
+      var networkServerTable = SmoApplication.EnumAvailableSqlServers(false);
       // Creates the list if the first call found nothing.
-      if (localServerTable != null && localServerTable.Rows != null && localServerTable.Rows.Count > 0)
+      if (networkServerTable != null && networkServerTable.Rows != null && networkServerTable.Rows.Count > 0)
       {
         if (list == null)
         {
@@ -429,7 +429,7 @@ namespace SqlMiM.Common.ViewModel
         }
         // Rows whose Name matches an existing entry, ignoring case, are skipped, so rows from the
         // first call win.
-        foreach (DataRow row in localServerTable.Rows)
+        foreach (DataRow row in networkServerTable.Rows)
         {
           ServerIdentityView identity = new ServerIdentityView();
           identity.Instance = row["Instance"] as string;
@@ -439,7 +439,7 @@ namespace SqlMiM.Common.ViewModel
           identity.IsClustered = row["IsClustered"] != DBNull.Value ? (bool)row["IsClustered"] : false;
           identity.IsLocal = row["IsLocal"] != DBNull.Value ? (bool)row["IsLocal"] : false;
 
-          //if this local machine had been registered as remote.
+          //unless this server is already listed as local.
           if (list.FirstOrDefault(siv => siv.Name.Equals(identity.Name, StringComparison.InvariantCultureIgnoreCase)) == null)
           {
             list.Add(identity);
