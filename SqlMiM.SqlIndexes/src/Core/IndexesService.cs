@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Data;
 using SqlMiM.Common;
 using SqlMiM.SqlIndexes.Model;
+using SqlMiM.SqlIndexes.Options;
 using SqlMiM.Common.Trace;
 
 namespace SqlMiM.SqlIndexes.Core
@@ -271,10 +272,9 @@ namespace SqlMiM.SqlIndexes.Core
         {
             StringBuilder sb = new StringBuilder();
 
-            var ConfigurationObject = Context.Current.Configuration["IndexOptionsPage"];
-            // These keys and defaults repeat the IndexOptionsPage constants; change them together.
-            var maxIndexCount = (int)ConfigurationObject.GetProperty("MaxIndexCount", 1000);
-            var avgPercentFragmentation = (byte)ConfigurationObject.GetProperty("AvgPercentFragmentation", (byte)15);
+            var configuration = Context.Current.Configuration[IndexOptionsPage.NAME];
+            var maxIndexCount = (int)configuration.GetProperty(IndexOptionsPage.MAX_INDEX_COUNT_PROPERTY, IndexOptionsPage.MAX_INDEX_COUNT_DEFAULT_VALUE);
+            var avgPercentFragmentation = (byte)configuration.GetProperty(IndexOptionsPage.AVG_PCT_FRAG_PROPERTY, IndexOptionsPage.AVG_PCT_FRAG_DEFAULT_VALUE);
 
             // The CTE keeps only indexes with a usage-stats row and data pages. It caps them at
             // maxIndexCount by size before the fragmentation filter, so fewer than maxIndexCount
@@ -333,8 +333,6 @@ namespace SqlMiM.SqlIndexes.Core
         {
             StringBuilder sb = new StringBuilder();
 
-            var ConfigurationObject = Context.Current.Configuration["IndexOptionsPage"];
-
 
             sb.AppendLine("select  OBJECT_SCHEMA_NAME(i.object_id) + '.' +  OBJECT_NAME(i.object_id) as object_Name, i.*, c.index_columns, ");
             sb.AppendLine("CAST(INDEXPROPERTY(i.object_id, i.name, N'IsPadIndex') AS bit) AS pad_index, ");
@@ -368,8 +366,6 @@ namespace SqlMiM.SqlIndexes.Core
         internal SqlCommand GetSelectDatabasesPotentialIndexesCommand(int databaseId)
         {
             StringBuilder sb = new StringBuilder();
-
-            var ConfigurationObject = Context.Current.Configuration["IndexOptionsPage"];
 
             sb.AppendLine("SELECT	mid.statement AS [database_schema_table], ");
             // If equality_columns is NULL the whole first term is NULL, and COALESCE turns it into

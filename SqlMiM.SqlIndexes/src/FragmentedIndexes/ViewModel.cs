@@ -20,7 +20,7 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
     /// each ticked database and appends its results as progress reports arrive.
     /// </summary>
     public class ViewModel : ObservableObject {
-        private BackgroundWorker bgw, bgwGetFragmentedIndexse;
+        private BackgroundWorker bgw, bgwGetFragmentedIndexes;
         private ObservableCollection<DatabaseView> databases;
         private CollectionViewSource fragmentedIndexes;
         private ConfigurationObject configurationObject;
@@ -72,11 +72,11 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
             FragmentedIndexes.Clear();
 
             // starting the search
-            bgwGetFragmentedIndexse = new BackgroundWorker();
+            bgwGetFragmentedIndexes = new BackgroundWorker();
             // Needed because ReportProgress throws InvalidOperationException when this is false.
-            bgwGetFragmentedIndexse.WorkerReportsProgress = true;
+            bgwGetFragmentedIndexes.WorkerReportsProgress = true;
 
-            bgwGetFragmentedIndexse.DoWork += (sender, args) => {
+            bgwGetFragmentedIndexes.DoWork += (sender, args) => {
                 if (Databases != null)
                     internalGetFragmentedIndexes((BackgroundWorker)sender, (List<DatabaseView>)args.Argument);
             };
@@ -84,29 +84,29 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
             // BackgroundWorker raises this on the thread that called RunWorkerAsync, here the UI
             // thread. That is why adding to the bound collection is allowed here but not in
             // DoWork.
-            bgwGetFragmentedIndexse.ProgressChanged += (sender, args) => {
+            bgwGetFragmentedIndexes.ProgressChanged += (sender, args) => {
                 // Reports of an earlier search still running are dropped, so they do not mix in.
-                if (sender != bgwGetFragmentedIndexse)
+                if (sender != bgwGetFragmentedIndexes)
                     return;
                 // One list arrives per ticked database. A null or non-list state is ignored.
-                List<FragmentedIndex> al = args.UserState as List<FragmentedIndex>;
-                if (al == null)
+                List<FragmentedIndex> indexes = args.UserState as List<FragmentedIndex>;
+                if (indexes == null)
                     return;
                 ObservableCollection<FragmentedIndexView> FragmentedIndexes =
                     FragmentedIndexesView.Source as ObservableCollection<FragmentedIndexView>;
 
-                foreach (FragmentedIndex fragmentedIndex in al) {
+                foreach (FragmentedIndex fragmentedIndex in indexes) {
                     FragmentedIndexes.Add(new FragmentedIndexView(fragmentedIndex));
                 }
             };
 
-            bgwGetFragmentedIndexse.RunWorkerCompleted += (sender, args) => {
+            bgwGetFragmentedIndexes.RunWorkerCompleted += (sender, args) => {
                 if (args.Error != null)
                     Notifier.Current.Notify(args.Error);
             };
 
             // The worker reads a copy of the list, which a refresh may rebuild meanwhile.
-            bgwGetFragmentedIndexse.RunWorkerAsync(new List<DatabaseView>(Databases));
+            bgwGetFragmentedIndexes.RunWorkerAsync(new List<DatabaseView>(Databases));
         }
 
         /// <summary>
@@ -118,12 +118,12 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
             if (databases == null || databases.Count == 0)
                 return;
 
-            List<FragmentedIndex> al;
+            List<FragmentedIndex> indexes;
             foreach (DatabaseView dbView in databases) {
                 if (dbView.IsChecked) {
-                    al = IndexesService.Current.GetFragmentedIndexes(dbView.Database);
+                    indexes = IndexesService.Current.GetFragmentedIndexes(dbView.Database);
                     // Reports through the worker that runs this search.
-                    worker.ReportProgress(0, al);
+                    worker.ReportProgress(0, indexes);
                 }
             }
         }
@@ -159,7 +159,7 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
             FragmentedIndexesView.GroupDescriptions.Add(new PropertyGroupDescription("FragmentedIndex.DatabaseName"));
             Databases = new ObservableCollection<DatabaseView>();
             // Options come from the "IndexOptionsPage" configuration section.
-            configurationObject = Common.Context.Current.Configuration["IndexOptionsPage"];
+            configurationObject = Common.Context.Current.Configuration[Options.IndexOptionsPage.NAME];
 
             // Loading here fills the database list as soon as the page is created.
             Load();
@@ -176,8 +176,8 @@ namespace SqlMiM.SqlIndexes.FragmentedIndexes {
             bgw.DoWork += (sender, args) => {
                 // "GetSystemTables" defaults to false when absent and is passed unchanged to
                 // GetDatabases. The cast throws if the stored value is not a bool.
-                bool hideSystemDatabase = (bool)configurationObject.GetProperty("GetSystemTables", false); ;
-                args.Result = DatabasesService.Current.GetDatabases(hideSystemDatabase);
+                bool getSystemDatabases = (bool)configurationObject.GetProperty(Options.IndexOptionsPage.GET_SYSTEM_TABLES_PROPERTY, Options.IndexOptionsPage.GET_SYSTEM_TABLES_DEFAULT_VALUE);
+                args.Result = DatabasesService.Current.GetDatabases(getSystemDatabases);
             };
 
             // Runs on the UI thread, so filling the bound Databases list is allowed. A null result

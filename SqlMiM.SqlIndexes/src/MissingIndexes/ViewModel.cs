@@ -20,7 +20,7 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
     /// each ticked database and appends its suggestions as progress reports arrive.
     /// </summary>
     public class ViewModel : ObservableObject {
-        private BackgroundWorker bgw, bgwGetPotentialIndexse;
+        private BackgroundWorker bgw, bgwGetPotentialIndexes;
         private ObservableCollection<DatabaseView> databases;
         private CollectionViewSource potentialIndexes;
         private ConfigurationObject configurationObject;
@@ -73,11 +73,11 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
             PotentialIndexes.Clear();
 
             // starting the search
-            bgwGetPotentialIndexse = new BackgroundWorker();
+            bgwGetPotentialIndexes = new BackgroundWorker();
             // Needed because ReportProgress throws InvalidOperationException when this is false.
-            bgwGetPotentialIndexse.WorkerReportsProgress = true;
+            bgwGetPotentialIndexes.WorkerReportsProgress = true;
 
-            bgwGetPotentialIndexse.DoWork += (sender, args) => {
+            bgwGetPotentialIndexes.DoWork += (sender, args) => {
                 if (Databases != null)
                     internalGetPotentialIndexes((BackgroundWorker)sender, (List<DatabaseView>)args.Argument);
             };
@@ -85,28 +85,28 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
             // BackgroundWorker raises this on the thread that called RunWorkerAsync, here the UI
             // thread. That is why adding to the bound collection is allowed here but not in
             // DoWork.
-            bgwGetPotentialIndexse.ProgressChanged += (sender, args) => {
+            bgwGetPotentialIndexes.ProgressChanged += (sender, args) => {
                 // Reports of an earlier search still running are dropped, so they do not mix in.
-                if (sender != bgwGetPotentialIndexse)
+                if (sender != bgwGetPotentialIndexes)
                     return;
                 // One list arrives per ticked database. A null or non-list state is ignored.
-                List<PotentialIndex> al = args.UserState as List<PotentialIndex>;
-                if (al == null)
+                List<PotentialIndex> indexes = args.UserState as List<PotentialIndex>;
+                if (indexes == null)
                     return;
                 ObservableCollection<PotentialIndexView> PotentialIndexes = PotentialIndexesView.Source as ObservableCollection<PotentialIndexView>;
 
-                foreach (PotentialIndex potentialIndex in al) {
+                foreach (PotentialIndex potentialIndex in indexes) {
                     PotentialIndexes.Add(new PotentialIndexView(potentialIndex));
                 }
             };
 
-            bgwGetPotentialIndexse.RunWorkerCompleted += (sender, args) => {
+            bgwGetPotentialIndexes.RunWorkerCompleted += (sender, args) => {
                 if (args.Error != null)
                     Notifier.Current.Notify(args.Error);
             };
 
             // The worker reads a copy of the list, which a refresh may rebuild meanwhile.
-            bgwGetPotentialIndexse.RunWorkerAsync(new List<DatabaseView>(Databases));
+            bgwGetPotentialIndexes.RunWorkerAsync(new List<DatabaseView>(Databases));
         }
 
         /// <summary>
@@ -118,12 +118,12 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
             if (databases == null || databases.Count == 0)
                 return;
 
-            List<PotentialIndex> al;
+            List<PotentialIndex> indexes;
             foreach (DatabaseView dbView in databases) {
                 if (dbView.IsChecked) {
-                    al = IndexesService.Current.GetPotentialIndexes(dbView.Database);
+                    indexes = IndexesService.Current.GetPotentialIndexes(dbView.Database);
                     // Reports through the worker that runs this search.
-                    worker.ReportProgress(0, al);
+                    worker.ReportProgress(0, indexes);
                 }
             }
         }
@@ -159,7 +159,7 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
             PotentialIndexesView.GroupDescriptions.Add(new PropertyGroupDescription("PotentialIndex.DatabaseName"));
             Databases = new ObservableCollection<DatabaseView>();
             // Options come from the "IndexOptionsPage" configuration section.
-            configurationObject = Common.Context.Current.Configuration["IndexOptionsPage"];
+            configurationObject = Common.Context.Current.Configuration[Options.IndexOptionsPage.NAME];
 
             // Loading here fills the database list as soon as the page is created.
             Load();
@@ -176,8 +176,8 @@ namespace SqlMiM.SqlIndexes.MissingIndexes {
             bgw.DoWork += (sender, args) => {
                 // "GetSystemTables" defaults to false when absent and is passed unchanged to
                 // GetDatabases. The cast throws if the stored value is not a bool.
-                bool hideSystemDatabase = (bool)configurationObject.GetProperty("GetSystemTables", false); ;
-                args.Result = DatabasesService.Current.GetDatabases(hideSystemDatabase);
+                bool getSystemDatabases = (bool)configurationObject.GetProperty(Options.IndexOptionsPage.GET_SYSTEM_TABLES_PROPERTY, Options.IndexOptionsPage.GET_SYSTEM_TABLES_DEFAULT_VALUE);
+                args.Result = DatabasesService.Current.GetDatabases(getSystemDatabases);
             };
 
             // Runs on the UI thread, so filling the bound Databases list is allowed. A null result

@@ -12,8 +12,8 @@ namespace SqlMiM.SqlIndexes.Options
     public class IndexOptionsPage : IOptionsPage
     {
         /// <summary>
-        /// NAME is the configuration key IndexesService reads these settings from. The property
-        /// names and defaults are repeated there as literals.
+        /// NAME is the configuration key IndexesService and the index pages read these settings
+        /// from.
         /// </summary>
         public const string NAME = "IndexOptionsPage";
         /// <summary>

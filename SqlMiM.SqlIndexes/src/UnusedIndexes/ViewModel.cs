@@ -24,7 +24,7 @@ namespace SqlMiM.SqlIndexes.UnusedIndexes
     {
         #region private Members
         private BackgroundWorker bgw;
-        private BackgroundWorker bgwGetUnusedIndexse;
+        private BackgroundWorker bgwGetUnusedIndexes;
         private ObservableCollection<DatabaseView> databases;
         private CollectionViewSource unusedIndexes;
         private ConfigurationObject configurationObject;
@@ -88,21 +88,21 @@ namespace SqlMiM.SqlIndexes.UnusedIndexes
         {
             ObservableCollection<UnusedIndexView> unusedIndexView = UnusedIndexesView.Source as ObservableCollection<UnusedIndexView>;
             unusedIndexView.Clear();
-            bgwGetUnusedIndexse = new BackgroundWorker();
-            bgwGetUnusedIndexse.WorkerReportsProgress = true;
+            bgwGetUnusedIndexes = new BackgroundWorker();
+            bgwGetUnusedIndexes.WorkerReportsProgress = true;
             // Runs off the UI thread, so it only reads the list and its ticks and never changes
             // anything bound.
-            bgwGetUnusedIndexse.DoWork += (sender, args) =>
+            bgwGetUnusedIndexes.DoWork += (sender, args) =>
             {
                 if (Databases != null)
                     internalGetUnusedIndexes((BackgroundWorker)sender, (List<DatabaseView>)args.Argument);
             };
             // Progress handlers run on the thread that started the worker, here the UI thread, so
             // adding to the bound collection is allowed.
-            bgwGetUnusedIndexse.ProgressChanged += (sender, args) =>
+            bgwGetUnusedIndexes.ProgressChanged += (sender, args) =>
             {
                 // Reports of an earlier search still running are dropped, so they do not mix in.
-                if (sender != bgwGetUnusedIndexse)
+                if (sender != bgwGetUnusedIndexes)
                     return;
                 List<Model.UnusedIndex> tmpIndexes = args.UserState as List<Model.UnusedIndex>;
                 // A database for which the service gives no list adds nothing.
@@ -114,13 +114,13 @@ namespace SqlMiM.SqlIndexes.UnusedIndexes
                         collection.Add(new UnusedIndexView(index));
                 }
             };
-            bgwGetUnusedIndexse.RunWorkerCompleted += (sender, args) =>
+            bgwGetUnusedIndexes.RunWorkerCompleted += (sender, args) =>
             {
                 if (args.Error != null)
                     Notifier.Current.Notify(args.Error);
             };
             // The worker reads a copy of the list, which a refresh may rebuild meanwhile.
-            bgwGetUnusedIndexse.RunWorkerAsync(new List<DatabaseView>(Databases));
+            bgwGetUnusedIndexes.RunWorkerAsync(new List<DatabaseView>(Databases));
         }
 
         private void internalGetUnusedIndexes(BackgroundWorker worker, List<DatabaseView> databases)
@@ -182,7 +182,7 @@ namespace SqlMiM.SqlIndexes.UnusedIndexes
             // one group.
             UnusedIndexesView.GroupDescriptions.Add(new PropertyGroupDescription("UnusedIndex.DatabaseName"));
             // Must be set before Load, whose worker reads it.
-            configurationObject = Context.Current.Configuration["IndexOptionsPage"];
+            configurationObject = Context.Current.Configuration[Options.IndexOptionsPage.NAME];
             Load();
         }
         #endregion
@@ -200,8 +200,8 @@ namespace SqlMiM.SqlIndexes.UnusedIndexes
             {
                 // Defaults to false when the option is not set. The value goes straight to the
                 // database query.
-                var GetSysTable = (bool)configurationObject.GetProperty("GetSystemTables", false);
-                args.Result = DatabasesService.Current.GetDatabases(GetSysTable);
+                var getSystemDatabases = (bool)configurationObject.GetProperty(Options.IndexOptionsPage.GET_SYSTEM_TABLES_PROPERTY, Options.IndexOptionsPage.GET_SYSTEM_TABLES_DEFAULT_VALUE);
+                args.Result = DatabasesService.Current.GetDatabases(getSystemDatabases);
             };
             // Runs on the UI thread, so the bound list is filled here rather than in DoWork. A load
             // that a newer one replaced adds nothing, and a failed one is notified.
