@@ -69,21 +69,21 @@ namespace SqlMiM.SqlServer.Core
 
                     while( rd.Read( ) )
                     {                        
-                        FilesStat fileg = new FilesStat( );
-                        fileg.DatabaseName = rd["DatabaseName"] as string;
+                        FilesStat filesStat = new FilesStat( );
+                        filesStat.DatabaseName = rd["DatabaseName"] as string;
                         // The query casts database_id to int, so this unboxing matches. A
                         // different column type would throw InvalidCastException.
-                        fileg.DatabaseId = (int)rd["DatabaseId"];
-                        fileg.Reads = rd["Reads"] != DBNull.Value ? (long)rd["Reads"] : 0;
-                        fileg.ReadsMo = rd["ReadsMo"] != DBNull.Value ? (double)rd["ReadsMo"] : 0;
+                        filesStat.DatabaseId = (int)rd["DatabaseId"];
+                        filesStat.Reads = rd["Reads"] != DBNull.Value ? (long)rd["Reads"] : 0;
+                        filesStat.ReadsMo = rd["ReadsMo"] != DBNull.Value ? (double)rd["ReadsMo"] : 0;
 
-                        fileg.Writes = rd["Writes"] != DBNull.Value ? (long)rd["Writes"] : 0;
-                        fileg.WritesMo = rd["WritesMo"] != DBNull.Value ? (double)rd["WritesMo"] : 0;
+                        filesStat.Writes = rd["Writes"] != DBNull.Value ? (long)rd["Writes"] : 0;
+                        filesStat.WritesMo = rd["WritesMo"] != DBNull.Value ? (double)rd["WritesMo"] : 0;
 
-                        fileg.TotalIo = rd["TotalIo"] != DBNull.Value ? (long)rd["TotalIo"] : 0;
-                        fileg.TotalIoMo = rd["TotalIoMo"] != DBNull.Value ? (double)rd["TotalIoMo"] : 0;
+                        filesStat.TotalIo = rd["TotalIo"] != DBNull.Value ? (long)rd["TotalIo"] : 0;
+                        filesStat.TotalIoMo = rd["TotalIoMo"] != DBNull.Value ? (double)rd["TotalIoMo"] : 0;
 
-                        results.Add( fileg );  
+                        results.Add( filesStat );  
                     }
                 }
                 rd.Close();

@@ -120,7 +120,7 @@ namespace SqlMiM.SqlServer.Server2008
 
 
 
-        #region WokerGetPerfs
+        #region WorkerGetPerfs
 
 
         void GetPerfs_DoWork(object sender, EventArgs e)
