@@ -207,7 +207,6 @@ namespace SqlMiM.Common.Sql
             sb.AppendLine("Insert into Configurations (Plugin, Name, Type, Value) Values (@Plugin, @Name, @Type, @Value) ");
 
 
-            command = new SqlCeCommand();
             command.CommandType = CommandType.Text;
             command.CommandText = sb.ToString();
 
@@ -222,7 +221,6 @@ namespace SqlMiM.Common.Sql
             sb.AppendLine(" Update Configurations Set Value=@Value, Type=@Type Where Plugin=@Plugin and Name=@Name ");
 
 
-            command = new SqlCeCommand();
             command.CommandType = CommandType.Text;
             command.CommandText = sb.ToString();
 
@@ -237,7 +235,6 @@ namespace SqlMiM.Common.Sql
             sb.AppendLine(" Delete Configurations Where Plugin=@Plugin and Name=@Name ");
 
 
-            command = new SqlCeCommand();
             command.CommandType = CommandType.Text;
             command.CommandText = sb.ToString();
 
@@ -248,7 +245,6 @@ namespace SqlMiM.Common.Sql
         {
             SqlCeCommand command = new SqlCeCommand();
 
-            command = new SqlCeCommand();
             command.CommandType = CommandType.Text;
 
             command.CommandText = "Select * from Configurations order by Plugin, Name";
@@ -260,7 +256,6 @@ namespace SqlMiM.Common.Sql
         {
             SqlCeCommand command = new SqlCeCommand();
 
-            command = new SqlCeCommand();
             command.CommandType = CommandType.Text;
 
             command.CommandText = "Select * from Configurations Where Plugin=@Plugin and Name=@Name";
@@ -271,7 +266,6 @@ namespace SqlMiM.Common.Sql
         static SqlCeCommand GetCreateConfigTableCommand()
         {
             SqlCeCommand command = new SqlCeCommand();
-            command = new SqlCeCommand();
             command.CommandType = CommandType.Text;
 
             StringBuilder sb = new StringBuilder();
@@ -293,7 +287,6 @@ namespace SqlMiM.Common.Sql
         {
             SqlCeCommand command = new SqlCeCommand();
 
-            command = new SqlCeCommand();
             command.CommandType = CommandType.Text;
 
             // The count is 0 or 1, so callers can use it to decide whether to run the create

@@ -215,11 +215,10 @@ namespace SqlMiM.SqlMirroring.Options
             if (categories == null || categories.Length == 0) PrincipalCategories = null;
             else
             {
-                List<PerformanceCounterCategory> categoriesList = new List<PerformanceCounterCategory>(categories);
                 // Contains is an ordinal, case-sensitive match. A category whose name holds
                 // "database" in lower case is dropped. The mirror side applies no filter and no
                 // sort.
-                IEnumerable<PerformanceCounterCategory> selection = from p in categoriesList where p.CategoryName.Contains("Database") select p;
+                IEnumerable<PerformanceCounterCategory> selection = from p in categories where p.CategoryName.Contains("Database") select p;
                 // The sort happens after the filter, so only the matching names are ordered.
                 selection = selection.OrderBy(p => p.CategoryName);
                 PrincipalCategories = selection.Any() ? new ObservableCollection<PerformanceCounterCategory>(selection) : null;

@@ -31,8 +31,6 @@ namespace SqlMiM.Common.UserControls.PerfGraph
             // The delegate is created once and reused for every queued refresh.
             _refreshCallback = new DispatcherOperationCallback(DoRefresh);
 
-            InitializeComponent();
-
             InitializeRenderData();
 
             // The X axis values are seconds, so they are labelled as times by ConvertTimeToString.
