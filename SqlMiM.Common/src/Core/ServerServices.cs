@@ -21,8 +21,8 @@ namespace SqlMiM.Common.Core
         SqlCommand selectServerInfosCommand;
 
         /// <summary>
-        /// Built once; callers set its Connection. The columns are the ones Server.FillFromReader
-        /// reads, in the types it unboxes.
+        /// Built once; callers run its text on their own command. The columns are the ones
+        /// Server.FillFromReader reads, in the types it unboxes.
         /// </summary>
         public SqlCommand SelectServerInfosCommand
         {
@@ -46,9 +46,9 @@ namespace SqlMiM.Common.Core
                     sb.AppendLine("       CAST(SERVERPROPERTY('ResourceLastUpdateDateTime') AS datetime) AS ResourceLastUpdateDateTime, ");
                     sb.AppendLine("       CAST(SERVERPROPERTY('ResourceVersion') AS nvarchar(128)) AS ResourceVersionString, ");
                     sb.AppendLine("       CAST(SERVERPROPERTY('ProductVersion') AS nvarchar(128)) AS VersionString ");
-                    selectServerInfosCommand = new SqlCommand();
-                    selectServerInfosCommand.CommandType = CommandType.Text;
-                    selectServerInfosCommand.CommandText = sb.ToString();
+                    // Filled before it is published, so a concurrent first caller never reads it
+                    // without its text.
+                    selectServerInfosCommand = new SqlCommand() { CommandType = CommandType.Text, CommandText = sb.ToString() };
                 }
                 return selectServerInfosCommand;
             }

@@ -154,8 +154,7 @@ namespace SqlMiM.SqlServer.Core
 
 
         /// <summary>
-        /// The command text is built once and reused. Only the Connection property is changed per
-        /// call.
+        /// The command text is built once and reused; each call runs it on its own command.
         /// </summary>
         SqlCommand selectServerInfos2Command = null;
         internal SqlCommand SelectServerInfos2Command
@@ -197,9 +196,9 @@ namespace SqlMiM.SqlServer.Core
                     cmdText.AppendLine("    \t\t@LogicalConnections as LogicalConnections, ");
                     cmdText.AppendLine("    \t\t@DatabasesCount as DatabasesCount,  ");
                     cmdText.AppendLine("    \t\t@LoginUpTime as LoginUpTime  ");
-                    selectServerInfos2Command = new SqlCommand();
-                    selectServerInfos2Command.CommandType = CommandType.Text;
-                    selectServerInfos2Command.CommandText = cmdText.ToString();
+                    // Filled before it is published, so a concurrent first caller never reads it
+                    // without its text.
+                    selectServerInfos2Command = new SqlCommand() { CommandType = CommandType.Text, CommandText = cmdText.ToString() };
                 }
                 return selectServerInfos2Command;
             }
@@ -234,9 +233,9 @@ namespace SqlMiM.SqlServer.Core
                     // order.
                     cmdText.AppendLine("    Order By total_io desc ");
 
-                    selectServerIOCommand = new SqlCommand();
-                    selectServerIOCommand.CommandType = CommandType.Text;
-                    selectServerIOCommand.CommandText = cmdText.ToString();
+                    // Filled before it is published, so a concurrent first caller never reads it
+                    // without its text.
+                    selectServerIOCommand = new SqlCommand() { CommandType = CommandType.Text, CommandText = cmdText.ToString() };
                 }
                 return selectServerIOCommand;
             }

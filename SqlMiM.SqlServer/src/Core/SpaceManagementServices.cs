@@ -50,8 +50,7 @@ namespace SqlMiM.SqlServer.Core
         public List<FilesStat> GetFilesStatistics( )
         {
             List<FilesStat> results = null;
-            // Each call gets its own connection, which is disposed in finally. The cached command
-            // only borrows it through its Connection property.
+            // Each call gets its own connection, which is disposed in finally.
             SqlConnection cnx = Context.Current.GetConnection();
             SqlDataReader rd = null;
             try
@@ -213,9 +212,9 @@ namespace SqlMiM.SqlServer.Core
                     sb.AppendLine( "    Group by vfs.sample_ms, vfs.database_id "  );
                     sb.AppendLine( "    Order By DatabaseName asc"  );
 
-                    selectFileUsagesCommand = new SqlCommand();
-                    selectFileUsagesCommand.CommandType = CommandType.Text;
-                    selectFileUsagesCommand.CommandText = sb.ToString();
+                    // Filled before it is published, so a concurrent first caller never reads it
+                    // without its text.
+                    selectFileUsagesCommand = new SqlCommand() { CommandType = CommandType.Text, CommandText = sb.ToString() };
                 }
                 return selectFileUsagesCommand;
             }
@@ -241,9 +240,9 @@ namespace SqlMiM.SqlServer.Core
                     sb.AppendLine("    inner join sys.filegroups fg on fg.data_space_id = f.data_space_id " );
                     sb.AppendLine("    group by fg.name " );
 
-                    selectFileGroupsCommand = new SqlCommand( );
-                    selectFileGroupsCommand.CommandType = CommandType.Text;
-                    selectFileGroupsCommand.CommandText = sb.ToString( );
+                    // Filled before it is published, so a concurrent first caller never reads it
+                    // without its text.
+                    selectFileGroupsCommand = new SqlCommand( ) { CommandType = CommandType.Text, CommandText = sb.ToString( ) };
                 }
                 return selectFileGroupsCommand;
             }
