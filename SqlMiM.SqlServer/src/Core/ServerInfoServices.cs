@@ -61,7 +61,7 @@ namespace SqlMiM.SqlServer.Core
                 // Each call runs its own commands from the cached texts, on its own new
                 // connection, so concurrent calls do not overwrite each other's connection.
                 SqlCommand selectServerInfos = new SqlCommand(Common.Core.ServerServices.Current.SelectServerInfosCommand.CommandText, conn);
-                SqlCommand selectServerInfos2 = new SqlCommand(SelectServerInfos2Command.CommandText, conn);
+                SqlCommand selectServerStatistics = new SqlCommand(SelectServerStatisticsCommand.CommandText, conn);
                 SqlCommand selectServerIO = new SqlCommand(SelectServerIOCommand.CommandText, conn);
                 conn.Open();
 
@@ -84,7 +84,7 @@ namespace SqlMiM.SqlServer.Core
                 rdr.Close();
 
                 // 2nd request
-                rdr = selectServerInfos2.ExecuteReader();
+                rdr = selectServerStatistics.ExecuteReader();
                 while (rdr.Read())
                 {
                     // A NULL start time falls back to the local current time. A NULL count falls
@@ -156,12 +156,12 @@ namespace SqlMiM.SqlServer.Core
         /// <summary>
         /// The command text is built once and reused; each call runs it on its own command.
         /// </summary>
-        SqlCommand selectServerInfos2Command = null;
-        internal SqlCommand SelectServerInfos2Command
+        SqlCommand selectServerStatisticsCommand = null;
+        internal SqlCommand SelectServerStatisticsCommand
         {
             get
             {
-                if (selectServerInfos2Command == null)
+                if (selectServerStatisticsCommand == null)
                 {
                     StringBuilder cmdText = new StringBuilder();
                     cmdText.AppendLine("    Declare @DatabasesCount int, @LoginUpTime DateTime, @ActiveSessionsCount int, @ActiveTransactionCount int, @TotalServerMemory int, @UserConnections int, @LogicalConnections int; ");
@@ -198,9 +198,9 @@ namespace SqlMiM.SqlServer.Core
                     cmdText.AppendLine("    \t\t@LoginUpTime as LoginUpTime  ");
                     // Filled before it is published, so a concurrent first caller never reads it
                     // without its text.
-                    selectServerInfos2Command = new SqlCommand() { CommandType = CommandType.Text, CommandText = cmdText.ToString() };
+                    selectServerStatisticsCommand = new SqlCommand() { CommandType = CommandType.Text, CommandText = cmdText.ToString() };
                 }
-                return selectServerInfos2Command;
+                return selectServerStatisticsCommand;
             }
         }
 
